@@ -151,7 +151,7 @@ namespace Kit_Studio_2021
 
         public FtexFile CropImage(int cropWidth, int cropHeight)
         {
-            Image.Crop(new MagickGeometry(0, 0, cropWidth, cropHeight));
+            Image.Crop(new MagickGeometry(0, 0, (uint)cropWidth, (uint)cropHeight));
             return this;
         }
 
@@ -183,7 +183,7 @@ namespace Kit_Studio_2021
             {
                 // Gives the control 50 units more height to show the arc's added curve.
                 ImgCtrl.Height += 50;
-                Image.MatteColor = System.Drawing.Color.Transparent;
+                Image.MatteColor = MagickColors.Transparent;
                 // Areas uncovered by the distortion are filled transparent instead of edge pixels.
                 Image.VirtualPixelMethod = VirtualPixelMethod.Transparent;
                 Image.Distort(DistortMethod.Arc, arcAngle);
