@@ -1,9 +1,5 @@
 using ICSharpCode.SharpZipLib.Zip.Compression;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
-using Kit_Studio_2021.MainTabMethods;
-using Kit_Studio_2021.Methods;
-using Kit_Studio_2021.PopUps;
-using Kit_Studio_2021.StaticMethods;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -73,7 +69,7 @@ namespace Kit_Studio_2021
 
             // The new colour set is linked to the kit entry ID that the current data gives for
             // this team, not to anything read from the file.
-            ushort uniColorId = getUniColorEntry(oldTeamId);
+            UniColorEntry uniColorId = getUniColorEntry(oldTeamId);
 
             TeamColorEntry temp = new TeamColorEntry(oldTeamId, oldTeamName, tcCount, new List<TeamColors>(4))
             {

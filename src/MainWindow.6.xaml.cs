@@ -324,7 +324,6 @@ namespace Kit_Studio_2021
             }
         }
 
-        public static SaveManager CurrentSaveManager;
         private void miTeamColors_ExportTeam_Click(object sender, RoutedEventArgs e)
         {
             MenuItem menuItem = sender as MenuItem;

@@ -7,7 +7,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.Windows.Data;
 using System.Media;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 using System.Globalization;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Security.Cryptography;
