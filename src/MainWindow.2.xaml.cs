@@ -156,6 +156,8 @@ namespace Kit_Studio_2021
                     bool isLeague = (flags1 & bitToCheck) >> 5 == 1;
 
                     StaticStructures.Competitions_Full.Add(teamId, new CompetitionEntry(teamId, competitionName, isLeague, "", 0, false, false));
+                    if (isLeague)
+                        StaticStructures.Competitions.Add(teamId, competitionName);
                 }
             }
         }

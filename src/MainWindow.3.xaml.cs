@@ -666,7 +666,7 @@ namespace Kit_Studio_2021
                     // are.
                     if ((licenseByte & licenceFlag) > 0x00)
                     {
-                        team_buff[i * entrySize + 84] = (byte)(licenseByte & (licenceFlag ^ 0x0F));
+                        team_buff[i * entrySize + 84] = (byte)(licenseByte & (licenceFlag ^ 0xFF));
                     }
                 }
             }

@@ -184,7 +184,8 @@ namespace Kit_Studio_2021
 
         private void cbKitType_SelectionChanged(System.Object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            if (e.AddedItems.Count > 0)
+            // The first selection comes from the binding when the row is shown, not from the user.
+            if (e.AddedItems.Count > 0 && e.RemovedItems.Count > 0)
             {
                 KitTypeComboBoxPairs selItem = new KitTypeComboBoxPairs();
                 selItem = (sender as System.Windows.Controls.ComboBox).SelectedItem as KitTypeComboBoxPairs;
@@ -489,11 +490,12 @@ namespace Kit_Studio_2021
 
                     if (this.chkLicenseInTeamBinToo.IsChecked == true)
                     {
-                        // The short ID is queued only once, even when several selected entries map
-                        // to it.
-                        if (!this.TeamsToLicense.Any(id => id == unicolorTeamIDshort))
+                        // The Team.bin ID is queued only once, even when several selected entries map
+                        // to it. An ACL team has its own record in Team.bin, under its ACL ID.
+                        int teamBinId = comp == "(ACL)" ? newTeamId : unicolorTeamIDshort;
+                        if (!this.TeamsToLicense.Any(id => id == teamBinId))
                         {
-                            this.TeamsToLicense.Add(unicolorTeamIDshort);
+                            this.TeamsToLicense.Add(teamBinId);
                             // Only REGULAR and ACL mark a team file dirty. Libertadores and
                             // Sudamericana IDs are still queued but flag no file.
                             switch (comp)
@@ -506,7 +508,7 @@ namespace Kit_Studio_2021
 
                                 case "(ACL)":
                                     {
-                                        CurrentSaveManager.FileEntries["TEAM4"].NeedsSaving = true;
+                                        CurrentSaveManager.FileEntries["TEAM"].NeedsSaving = true;
                                         break;
                                     }
                             }

@@ -363,6 +363,9 @@ A: Inspect thoroughly the csvimporterrors_log.txt file that will be created alon
         }
 
         private void cbBadgeData_LeagueFilter_SelectionChanged(object sender, SelectionChangedEventArgs e) {
+            // A new Open replaces the league list, which clears its selection.
+            if (null == cbBadgeData_LeagueFilter.SelectedItem) { return; }
+
             // Remembers the selected team so the selection can be dropped below if that team is
             // not in the newly filtered list.
             var oldSelectedTeamId = 0;

@@ -41,6 +41,7 @@ namespace Kit_Studio_2021
                 TeamEntries.Clear();
                 StaticStructures.Competitionentry_LeagueEntries.Clear(); // c-c-c-combo breaker
                 StaticStructures.Competitions_Full.Clear();
+                StaticStructures.Competitions.Clear();
 
                 TeamsToLicense.Clear();
                 TeamsToUnlicense.Clear();
@@ -149,12 +150,30 @@ namespace Kit_Studio_2021
                     errorHappened = true;
                 }
 
+                //Competition
+                string compBinFilePath = Path.Combine(Kit_Studio_2021.Properties.Settings.Default.globalRoot, PathRoots.comp_root, "Competition.bin");
+                try
+                {
+                    LoadCompetitions(compBinFilePath);
+
+                    // CurrentSaveManager
+                    if (!CurrentSaveManager.FileEntries.ContainsKey("COMPETITION"))
+                        CurrentSaveManager.FileEntries.Add("COMPETITION", new SaveManager.FileEntry(Path.GetFileName(compBinFilePath)));
+                    else
+                        CurrentSaveManager.FileEntries["COMPETITION"].NeedsSaving = false;
+                }
+                catch (Exception)
+                {
+                    mbr = MessageBox.Show("Competition.bin cannot be loaded/found.\n\nAborting.", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error);
+                    errorHappened = true;
+                }
+
                 //CompetitionEntry
                 string compEntryBinFilePath = Path.Combine(Kit_Studio_2021.Properties.Settings.Default.globalRoot, PathRoots.compentry_root, "CompetitionEntry.bin");
                 try
                 {
-                    // CompetitionEntry is loaded before Competition.bin, so its league filter
-                    // checks whatever Competitions holds at this point.
+                    // Competition.bin is loaded first, so its league filter checks the leagues
+                    // that LoadCompetitions put into Competitions.
                     LoadCompEntry(compEntryBinFilePath);
 
                     // CurrentSaveManager
@@ -202,24 +221,6 @@ namespace Kit_Studio_2021
                 catch (Exception)
                 {
                     mbr = MessageBox.Show("TeamColor.bin cannot be loaded/found.\n\nAborting.", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error);
-                    errorHappened = true;
-                }
-
-                //Competition
-                string compBinFilePath = Path.Combine(Kit_Studio_2021.Properties.Settings.Default.globalRoot, PathRoots.comp_root, "Competition.bin");
-                try
-                {
-                    LoadCompetitions(compBinFilePath);
-
-                    // CurrentSaveManager
-                    if (!CurrentSaveManager.FileEntries.ContainsKey("COMPETITION"))
-                        CurrentSaveManager.FileEntries.Add("COMPETITION", new SaveManager.FileEntry(Path.GetFileName(compBinFilePath)));
-                    else
-                        CurrentSaveManager.FileEntries["COMPETITION"].NeedsSaving = false;
-                }
-                catch (Exception)
-                {
-                    mbr = MessageBox.Show("Competition.bin cannot be loaded/found.\n\nAborting.", "ERROR", MessageBoxButton.OK, MessageBoxImage.Error);
                     errorHappened = true;
                 }
 
@@ -481,7 +482,7 @@ namespace Kit_Studio_2021
 
                     // Entries whose league byte is not a known competition are skipped. Because of
                     // this, Competition.bin data must already be in Competitions for entries to be
-                    // kept. Here that map is filled by LoadCompetitions, which Open calls after
+                    // kept. That map is filled by LoadCompetitions, which Open calls before
                     // this method.
                     if (StaticStructures.Competitions.ContainsKey(league))
                         StaticStructures.Competitionentry_LeagueEntries.Add(id, new CompetitionEntryEntry(id, league, StaticStructures.Competitions[league]));
