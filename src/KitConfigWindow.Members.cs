@@ -49,15 +49,17 @@ namespace Kit_Studio_2021
         }
 
         /// <summary>
-        /// Applies a config.txt over the configuration in BinFilePath (or the blank one when that
-        /// file does not exist yet), never over the state the window held before.
+        /// Applies a config.txt over the configuration in BinFilePath, else the loaded
+        /// UniformParameter.bin entry of BinFileName, else the blank one, never over the state the
+        /// window held before.
         /// </summary>
         private void ReadKitTxtConfigFile(string path)
         {
             KitConfigStruct kcs = new KitConfigStruct();
             try
             {
-                kcs.ReadBytes(File.Exists(BinFilePath) ? File.ReadAllBytes(BinFilePath) : Properties.Resources.dummy_realUni);
+                byte[] loaded;
+                kcs.ReadBytes(File.Exists(BinFilePath) ? File.ReadAllBytes(BinFilePath) : UniformParameter.Entries.TryGetValue(BinFileName, out loaded) ? loaded : Properties.Resources.dummy_realUni);
                 kcs.ReadTxt(File.ReadAllText(path, Encoding.UTF8));
                 // Fails on texture names longer than 15 bytes now rather than on Save.
                 kcs.ToBytes();
@@ -74,7 +76,7 @@ namespace Kit_Studio_2021
 
         private void WriteKitConfigFile()
         {
-            // The up-down boxes take a typed value only when they lose focus (Ctrl+S keeps it).
+            // Losing focus makes the up-down boxes show their typed values as taken (limits applied).
             if (IsLoaded)
             {
                 Keyboard.ClearFocus();

@@ -152,12 +152,11 @@ namespace Kit_Studio_2021
                     string competitionName = Encoding.UTF8.GetString(namePart, 0, length).Replace("\0", "");
                     byte flags1 = slice.Slice(6, 1)[0];
                     byte bitToCheck = 0x20;
-                    // Bit 5 of the byte at offset 6 marks a league.
+                    // Bit 5 of the byte at offset 6 is the licence bit.
                     bool isLeague = (flags1 & bitToCheck) >> 5 == 1;
 
                     StaticStructures.Competitions_Full.Add(teamId, new CompetitionEntry(teamId, competitionName, isLeague, "", 0, false, false));
-                    if (isLeague)
-                        StaticStructures.Competitions.Add(teamId, competitionName);
+                    StaticStructures.Competitions.Add(teamId, competitionName);
                 }
             }
         }

@@ -279,6 +279,7 @@ namespace Kit_Studio_2021
                             System.Text.Encoding.UTF8.GetBytes(prefix + "_name").CopyTo(d_, 0);
                             d_.CopyTo(kcfb, o5);
 
+                            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
                             using (var fs = new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None))
                             {
                                 fs.Write(kcfb, 0, kcfb.Length);

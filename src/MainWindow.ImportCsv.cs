@@ -113,6 +113,8 @@ namespace Kit_Studio_2021
 
             lvLicensedTeams.SelectedItem = null;
             lvLicensedKits.ItemsSource = null;
+            btnSyncWithEDIT.IsEnabled = false;
+            btnDeleteEditModeKits.IsEnabled = false;
             CurrentSaveManager.FileEntries["UNICOLOR"].NeedsSaving = true;
             lblStatus.Content = string.Format("{0} teams imported from {1} ({2} import).", teams.Count, Path.GetFileName(ofd.FileName), partial ? "partial" : "full");
         }

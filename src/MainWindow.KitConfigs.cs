@@ -68,7 +68,7 @@ namespace Kit_Studio_2021
                 return;
             }
 
-            KitConfigWindow kitConfigWindow = new KitConfigWindow(kitConfigFile[0], kitConfigFile[1], team.TeamId, team.TeamName) { Owner = this };
+            KitConfigWindow kitConfigWindow = new KitConfigWindow(kitConfigFile[0], kitConfigFile[1], team.TeamId, team.TeamName ?? "") { Owner = this };
             kitConfigWindow.LoadKitConfig(data);
             kitConfigWindow.ShowDialog();
         }

@@ -483,8 +483,8 @@ namespace Kit_Studio_2021
                     // Entries whose league byte is not a known competition are skipped. Because of
                     // this, Competition.bin data must already be in Competitions for entries to be
                     // kept. That map is filled by LoadCompetitions, which Open calls before
-                    // this method.
-                    if (StaticStructures.Competitions.ContainsKey(league))
+                    // this method. A team keeps its first entry.
+                    if (StaticStructures.Competitions.ContainsKey(league) && !StaticStructures.Competitionentry_LeagueEntries.ContainsKey(id))
                         StaticStructures.Competitionentry_LeagueEntries.Add(id, new CompetitionEntryEntry(id, league, StaticStructures.Competitions[league]));
                 }
             }

@@ -116,7 +116,8 @@ namespace Kit_Studio_2021
                 new KitTypeComboBoxPairs(6, "06 - Def. Player 7th"),
                 new KitTypeComboBoxPairs(7, "07 - Def. Player 8th"),
                 new KitTypeComboBoxPairs(8, "08 - Def. Player 9th"),
-                new KitTypeComboBoxPairs(16, "10 - Def. Goalkeeper 1st")
+                new KitTypeComboBoxPairs(16, "10 - Def. Goalkeeper 1st"),
+                new KitTypeComboBoxPairs(17, "11 - Def. Goalkeeper 2nd")
             };
 
             List<KitTypeComboBoxPairs> refereeKitTypeComboBoxPairs = new List<KitTypeComboBoxPairs>

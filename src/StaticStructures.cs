@@ -50,6 +50,7 @@ namespace Kit_Studio_2021
             { 7, new string[] { "07 - Def. Player 8th", "07", "07" } },
             { 8, new string[] { "08 - Def. Player 9th", "08", "08" } },
             { 16, new string[] { "10 - Def. Goalkeeper 1st", "16", "16" } },
+            { 17, new string[] { "11 - Def. Goalkeeper 2nd", "17", "17" } },
             { 255, new string[] { "Unused", "99", "99" } },
         };
 

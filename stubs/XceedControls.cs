@@ -30,10 +30,12 @@ namespace Xceed.Wpf.Toolkit
             "ValueChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<object>), typeof(IntegerUpDown));
 
         private readonly TextBox textBox;
+        private bool typing;
 
         public IntegerUpDown()
         {
             textBox = new TextBox { VerticalContentAlignment = VerticalAlignment.Center };
+            textBox.TextChanged += (s, e) => TakeTypedText();
             textBox.LostKeyboardFocus += (s, e) => CommitText();
             textBox.KeyDown += (s, e) =>
             {
@@ -132,6 +134,18 @@ namespace Xceed.Wpf.Toolkit
             ShowValue();
         }
 
+        // Typed text is taken as it changes when it is a number; the box keeps what was typed.
+        private void TakeTypedText()
+        {
+            int parsed;
+            if (int.TryParse(textBox.Text.Trim(), NumberStyles.Integer, CultureInfo.CurrentCulture, out parsed))
+            {
+                typing = true;
+                Value = parsed;
+                typing = false;
+            }
+        }
+
         private void ShowValue()
         {
             textBox.Text = Value.HasValue ? Value.Value.ToString(CultureInfo.CurrentCulture) : "";
@@ -156,7 +170,10 @@ namespace Xceed.Wpf.Toolkit
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             IntegerUpDown control = (IntegerUpDown)d;
-            control.ShowValue();
+            if (!control.typing)
+            {
+                control.ShowValue();
+            }
             control.RaiseEvent(new RoutedPropertyChangedEventArgs<object>(e.OldValue, e.NewValue, ValueChangedEvent));
         }
     }
