@@ -109,7 +109,10 @@ namespace Kit_Studio_2021
                     {
                         // WaitForExit blocks the UI thread until the tool finishes, so the .dds
                         // exists before the next check.
-                        Process.Start(startInfo).WaitForExit();
+                        using (Process process = Process.Start(startInfo))
+                        {
+                            process.WaitForExit();
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -118,9 +121,8 @@ namespace Kit_Studio_2021
                 }
                 if (File.Exists(Path.Combine(path, outfile)))
                 {
-                    // This path is resolved against the current working directory, not appRoot. It
-                    // matches the checked file only while those two are the same folder.
-                    string ddsFile = Path.GetFullPath(@".\" + @"temp\" + outfile);
+                    // The checked file itself, under appRoot, whatever the current directory is.
+                    string ddsFile = Path.Combine(path, outfile);
                     ProcessStartInfo startInfo = new ProcessStartInfo();
                     startInfo.WorkingDirectory = appRoot + "\\dll";
                     startInfo.FileName = appRoot + "\\dll\\texconv.exe";
@@ -130,7 +132,10 @@ namespace Kit_Studio_2021
                     startInfo.CreateNoWindow = true;
                     try
                     {
-                        Process.Start(startInfo).WaitForExit();
+                        using (Process process = Process.Start(startInfo))
+                        {
+                            process.WaitForExit();
+                        }
                     }
                     catch (Exception ex)
                     {

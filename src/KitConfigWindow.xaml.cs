@@ -109,9 +109,12 @@ namespace Kit_Studio_2021
             catch
             {
             }
-            // Save always closes the window. The batch import relies on calling Save once per kit
-            // on a reused window.
-            Close();
+            // Save closes the shown window. The batch import's window is never shown: it stays
+            // open for the next kit and is closed once at the end.
+            if (IsLoaded)
+            {
+                Close();
+            }
         }
 
         private void btnImport_Click(object sender, RoutedEventArgs e)
@@ -331,8 +334,8 @@ namespace Kit_Studio_2021
             foreach (KeyValuePair<Int32, String> teamFolder in mapEntries)
             {
                 KitConfigWindow kitConfigWindow;
-                // Save closes the window. Close on the unshown window still runs Window_Closing,
-                // and because Save sets isSaved first, no confirmation prompt appears.
+                // Save leaves this unshown window open, so it serves every kit of the map entry.
+                // The Close at the end still runs Window_Closing, with no confirmation prompt.
                 kitConfigWindow = new KitConfigWindow("", "", 0, "");
 
                 String aTeamKitsFile = Path.GetFullPath(Path.Combine(Properties.Settings.Default.gdbRoot, teamFolder.Value, "order.ini"));
@@ -357,8 +360,8 @@ namespace Kit_Studio_2021
                                 kitConfigWindow.BinFileName = binFileName;
                                 kitConfigWindow.BinFilePath = binFilePath;
                                 // This indexer throws if the team id is missing from the filtered
-                                // unicolor entries. The surrounding catch then silently abandons
-                                // the rest of this ini file.
+                                // unicolor entries. The surrounding catch then reports it and
+                                // abandons the rest of this ini file.
                                 kitConfigWindow.TeamName = uniColorEntries[teamId].TeamName;
                                 kitConfigWindow.TeamID = aTeamID;
 
@@ -376,8 +379,9 @@ namespace Kit_Studio_2021
                         // loop runs on the UI thread.
                         pb.Dispatcher.Invoke(() => pb.Value = progress / 2f, DispatcherPriority.Background);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        MessageBox.Show(String.Format("Could not import the kits of {0} in {1}.\n\n{2}\n\nSkipping the rest of this file ...", teamFolder.Value, aTeamKitsFile, ex.Message), "WARNING", MessageBoxButton.OK, MessageBoxImage.Warning);
                     }
                 }
 
@@ -414,8 +418,9 @@ namespace Kit_Studio_2021
                         progress++;
                         pb.Dispatcher.Invoke(() => pb.Value = progress / 2f, DispatcherPriority.Background);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        MessageBox.Show(String.Format("Could not import the kits of {0} in {1}.\n\n{2}\n\nSkipping the rest of this file ...", teamFolder.Value, aTeamGKKitsFile, ex.Message), "WARNING", MessageBoxButton.OK, MessageBoxImage.Warning);
                     }
                 }
 
@@ -450,8 +455,8 @@ namespace Kit_Studio_2021
                 Byte kitType;
                 // These folder names map to the kit types used in unicolor entries: p1 to p9
                 // become 0 to 8, and g1 and g2 become 16 and 17. They are the inverse of the names
-                // built in GetUnicolorEnabledNames, and any other name becomes 255.
-                switch (pkFolder)
+                // built in GetUnicolorEnabledNames, in any case, and any other name becomes 255.
+                switch (pkFolder.ToLower())
                 {
                     case "p1":
                         kitType = 0;

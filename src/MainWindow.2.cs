@@ -140,7 +140,7 @@ namespace Kit_Studio_2021
 
             // Keeps only the low 14 bits of the team ID, which clears any higher offset bits; for
             // example 0x4005 & 0x3FFF gives 5. The full ID stays as the dictionary key.
-            int realId = oldTeamId & 0b00111111111111;
+            int realId = oldTeamId & 0b0011111111111111;
             byte kitCount = readData.Slice(4, 1)[0];
             byte[] kits = readData.Slice(5, 80);
 
@@ -202,7 +202,7 @@ namespace Kit_Studio_2021
             if (mi != null)
             {
                 ContextMenu cm = mi.CommandParameter as ContextMenu;
-                if (cm != null)
+                if (cm != null && (cm.PlacementTarget as ListView).SelectedItem != null)
                 {
                     var selectedEntry = (KeyValuePair<int, UniColorEntry>)(cm.PlacementTarget as ListView).SelectedItem;
                     int teamId = selectedEntry.Value.TeamId;
@@ -269,7 +269,7 @@ namespace Kit_Studio_2021
             if (mi != null)
             {
                 ContextMenu cm = mi.CommandParameter as ContextMenu;
-                if (cm != null)
+                if (cm != null && (cm.PlacementTarget as ListView).SelectedItem != null)
                 {
                     var selectedEntry = (KeyValuePair<int, UniColorEntry>)(cm.PlacementTarget as ListView).SelectedItem;
                     int teamId = selectedEntry.Value.TeamId;
@@ -319,7 +319,7 @@ namespace Kit_Studio_2021
             if (mi != null)
             {
                 ContextMenu cm = mi.CommandParameter as ContextMenu;
-                if (cm != null)
+                if (cm != null && (cm.PlacementTarget as ListView).SelectedItem != null)
                 {
                     var selectedEntry = (KeyValuePair<int, TeamColorEntry>)(cm.PlacementTarget as ListView).SelectedItem;
                     int teamId = selectedEntry.Value.TeamId;
@@ -360,7 +360,7 @@ namespace Kit_Studio_2021
             if (mi != null)
             {
                 ContextMenu cm = mi.CommandParameter as ContextMenu;
-                if (cm != null)
+                if (cm != null && (cm.PlacementTarget as ListView).SelectedItem != null)
                 {
                     var selectedEntry = (KeyValuePair<int, BadgeDataEntry>)(cm.PlacementTarget as ListView).SelectedItem;
                     int teamId = selectedEntry.Value.TeamId;
@@ -397,7 +397,7 @@ namespace Kit_Studio_2021
             if (mi != null)
             {
                 ContextMenu cm = mi.CommandParameter as ContextMenu;
-                if (cm != null)
+                if (cm != null && (cm.PlacementTarget as ListView).SelectedItem != null)
                 {
                     var selectedEntry = (KeyValuePair<int, UniColorEntry>)(cm.PlacementTarget as ListView).SelectedItem;
                     int teamId = selectedEntry.Value.TeamId;
@@ -430,6 +430,7 @@ namespace Kit_Studio_2021
         private void miExportCsv_Click(object sender, RoutedEventArgs e)
         {
             SaveFileDialog op = new SaveFileDialog();
+            op.RestoreDirectory = true;
             op.InitialDirectory = initialSavePath;
             op.ValidateNames = true;
             op.FileName = "export_UniColor.csv";

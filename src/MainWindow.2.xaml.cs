@@ -80,6 +80,8 @@ namespace Kit_Studio_2021
 
                 lvTeamColors.ItemsSource = StaticStructures.TeamcolorEntries;
             }
+            else
+                throw new Exception();
         }
 
         /// <summary>
@@ -130,6 +132,8 @@ namespace Kit_Studio_2021
 
                 lvBadgeData.ItemsSource = StaticStructures.BadgeDataEntries;
             }
+            else
+                throw new Exception();
         }
 
         /// <summary>
@@ -159,6 +163,8 @@ namespace Kit_Studio_2021
                     StaticStructures.Competitions.Add(teamId, competitionName);
                 }
             }
+            else
+                throw new Exception();
         }
 
         /// <summary>
@@ -240,9 +246,11 @@ namespace Kit_Studio_2021
 
             try
             {
-                Process proc = Process.Start(start);
-                // Waiting for exit makes sure data.dat is fully written before it is read.
-                proc.WaitForExit();
+                using (Process proc = Process.Start(start))
+                {
+                    // Waiting for exit makes sure data.dat is fully written before it is read.
+                    proc.WaitForExit();
+                }
             }
             catch (Exception e)
             {
@@ -371,7 +379,7 @@ namespace Kit_Studio_2021
             return decrypted_body_buff;
         }
 
-        private void WriteEncryptedFile(string fName, byte[] decrypted_body_buff)
+        private bool WriteEncryptedFile(string fName, byte[] decrypted_body_buff)
         {
             // The plain data is written back to the same path the encrypter reads from its ..\EDIT
             // argument.
@@ -391,15 +399,19 @@ namespace Kit_Studio_2021
 
             try
             {
-                Process proc = Process.Start(start2);
-                proc.WaitForExit();
+                using (Process proc = Process.Start(start2))
+                {
+                    proc.WaitForExit();
+                }
             }
             catch (Exception e)
             {
                 MessageBox.Show("Could not start encrypter21.exe \n\n" + e.Message, "ERROR", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                return false;
             }
 
             lblStatus.Content = Path.GetFileName(fName) + " file encrypted and saved!";
+            return true;
         }
 
         /// <summary>

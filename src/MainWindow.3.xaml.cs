@@ -288,10 +288,10 @@ namespace Kit_Studio_2021
 
             foreach (var kitRef in EditModeKitsToDelete)
             {
-                // A blank entry is appended only when exactly one kit matched, so the table size
-                // stays at 2500 entries.
+                // A blank entry is appended for each kit removed, so the table size stays at 2500
+                // entries.
                 var kitRefsFound = AllEditModeKits.RemoveAll(kit => kit.KitRefID == kitRef.KitRefID);
-                if (kitRefsFound == 1)
+                for (int found = 0; found < kitRefsFound; found++)
                 {
                     AllEditModeKits.Add(new EditModeKit(nullKitMask, delEntry));
                 }
@@ -378,6 +378,9 @@ namespace Kit_Studio_2021
                 while (!inflator.IsFinished)
                 {
                     int read = inflator.Inflate(readBuffer);
+                    // A truncated or damaged stream stops giving output before its end.
+                    if (read == 0 && !inflator.IsFinished)
+                        throw new InvalidDataException("The compressed data is truncated or damaged.");
                     compressed.Write(readBuffer, 0, read);
                 }
 
@@ -614,7 +617,12 @@ namespace Kit_Studio_2021
 
                     decrypted_body_buff = UpdateEDIT00000000SleeveBadgesData(decrypted_body_buff);
 
-                    WriteEncryptedFile(saveName, decrypted_body_buff);
+                    // A failed encryption leaves EDIT00000000 unsaved, and no success is reported.
+                    if (!WriteEncryptedFile(saveName, decrypted_body_buff))
+                    {
+                        isSaved = false;
+                        return;
+                    }
                     CurrentSaveManager.FileEntries["EDIT"].NeedsSaving = false;
                 }
                 isSaved = CurrentSaveManager.IsEverythingSaved();

@@ -157,9 +157,9 @@ A: Inspect thoroughly the csvimporterrors_log.txt file that will be created alon
         }
 
         private void btnAddTeamColorEntry_Click(object sender, RoutedEventArgs e) {
-            // An empty box maps to -1 and is rejected just below. Typing and pasting only let
-            // digits through, so int.Parse sees at most four digits and cannot overflow.
-            int newTeamId = txtAddTeamColor_TeamId.Text.Length > 0 ? int.Parse(txtAddTeamColor_TeamId.Text) : -1;
+            // An empty box, or text that is no number (a typed space passes the digit filter),
+            // maps to -1 and is rejected just below.
+            int newTeamId = int.TryParse(txtAddTeamColor_TeamId.Text, out int parsedTeamId) ? parsedTeamId : -1;
 
             if (-1 == newTeamId) {
                 MessageBox.Show("Please enter valid team ID", "WARNING", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -225,9 +225,8 @@ A: Inspect thoroughly the csvimporterrors_log.txt file that will be created alon
         }
 
         private void btnAddBadgeDataEntry_Click(object sender, RoutedEventArgs e) {
-            // Same empty-box rule as for team colours: -1 stands for no input. Typed and pasted
-            // text is at most four digits.
-            int newTeamId = txtAddBadgeData_TeamId.Text.Length > 0 ? int.Parse(txtAddBadgeData_TeamId.Text) : -1;
+            // Same rule as for team colours: -1 stands for no input or text that is no number.
+            int newTeamId = int.TryParse(txtAddBadgeData_TeamId.Text, out int parsedTeamId) ? parsedTeamId : -1;
 
             if (-1 == newTeamId) {
                 MessageBox.Show("Please enter valid team ID", "WARNING", MessageBoxButton.OK, MessageBoxImage.Warning);

@@ -23,9 +23,9 @@ namespace Kit_Studio_2021
     {
         private void btnAddUniColorEntry_Click(object sender, RoutedEventArgs e)
         {
-            // An empty box gives -1, which falls into the first range below and is rejected right
-            // after the ranges are worked out. Text that is not a number throws here instead.
-            int newTeamId = txtAddTeamId.Text.Length > 0 ? int.Parse(txtAddTeamId.Text) : -1;
+            // An empty box or text that is not a number gives -1, which falls into the first range
+            // below and is rejected right after the ranges are worked out.
+            int newTeamId = int.TryParse(txtAddTeamId.Text, out int parsedTeamId) ? parsedTeamId : -1;
             string competitionType = "";
             int realId;
             // The mask constants are read as ascending range starts, and the order of these tests
@@ -131,7 +131,7 @@ namespace Kit_Studio_2021
 
             // A name is looked up only for plain IDs and ACL IDs. Other competition ranges keep an
             // empty name, so the entry shows just the competition suffix. The ACL branch indexes
-            // Teams by the full ID rather than realId.
+            // Teams by the full ID, or by realId when only that one is in Teams.
             if (newTeamId < maskLibertadores)
             {
                 // The first inner value's first element is taken as the display name. When that
@@ -140,7 +140,8 @@ namespace Kit_Studio_2021
             }
             else if (newTeamId >= maskACL && newTeamId < maskSudamOld)
             {
-                teamName = StaticStructures.Teams[newTeamId].ElementAt(0).Value == null ? null : StaticStructures.Teams[newTeamId].ElementAt(0).Value.ElementAt(0).ToString();
+                int aclTeamKey = StaticStructures.Teams.ContainsKey(newTeamId) ? newTeamId : realId;
+                teamName = StaticStructures.Teams[aclTeamKey].ElementAtOrDefault(0).Value == null ? null : StaticStructures.Teams[aclTeamKey].ElementAt(0).Value.ElementAt(0).ToString();
             }
 
             // A new entry always gets ten kit slots with every colour opaque white. Kit types 0, 1
@@ -330,11 +331,11 @@ namespace Kit_Studio_2021
             if (menuItem != null)
             {
                 ContextMenu contextMenu = menuItem.CommandParameter as ContextMenu;
-                if (contextMenu != null)
+                if (contextMenu != null && ((ListView)contextMenu.PlacementTarget).SelectedItem != null)
                 {
                     // The export and import handlers find the row through the context menu's
-                    // PlacementTarget, so the menu must be passed as CommandParameter. The cast
-                    // assumes a row is selected.
+                    // PlacementTarget, so the menu must be passed as CommandParameter. With no row
+                    // selected the handler does nothing.
                     KeyValuePair<int, TeamColorEntry> selectedTeam = (KeyValuePair<int, TeamColorEntry>)((ListView)contextMenu.PlacementTarget).SelectedItem;
                     int TeamId = selectedTeam.Value.TeamId;
                     string teamName = selectedTeam.Value.TeamName;
@@ -402,7 +403,7 @@ namespace Kit_Studio_2021
             if (menuItem != null)
             {
                 ContextMenu contextMenu = menuItem.CommandParameter as ContextMenu;
-                if (contextMenu != null)
+                if (contextMenu != null && ((ListView)contextMenu.PlacementTarget).SelectedItem != null)
                 {
                     KeyValuePair<int, UniColorEntry> selectedTeam = (KeyValuePair<int, UniColorEntry>)((ListView)contextMenu.PlacementTarget).SelectedItem;
                     int TeamId = selectedTeam.Value.TeamId;
@@ -458,7 +459,7 @@ namespace Kit_Studio_2021
             if (menuItem != null)
             {
                 ContextMenu contextMenu = menuItem.CommandParameter as ContextMenu;
-                if (contextMenu != null)
+                if (contextMenu != null && ((ListView)contextMenu.PlacementTarget).SelectedItem != null)
                 {
                     KeyValuePair<int, TeamColorEntry> selectedTeam = (KeyValuePair<int, TeamColorEntry>)((ListView)contextMenu.PlacementTarget).SelectedItem;
                     int TeamId = selectedTeam.Value.TeamId;
@@ -487,7 +488,7 @@ namespace Kit_Studio_2021
             if (menuItem != null)
             {
                 ContextMenu contextMenu = menuItem.CommandParameter as ContextMenu;
-                if (contextMenu != null)
+                if (contextMenu != null && ((ListView)contextMenu.PlacementTarget).SelectedItem != null)
                 {
                     KeyValuePair<int, UniColorEntry> selectedTeam = (KeyValuePair<int, UniColorEntry>)((ListView)contextMenu.PlacementTarget).SelectedItem;
                     int TeamId = selectedTeam.Value.TeamId;

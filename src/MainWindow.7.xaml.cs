@@ -81,10 +81,10 @@ namespace Kit_Studio_2021
                 }
             }
 
-            // Pbgra32 expects colour channels premultiplied by alpha; this matches the source only
-            // because recoloured pixels are always opaque.
-            WriteableBitmap ColorSwap = new WriteableBitmap(tempFms.PixelWidth, tempFms.PixelHeight, tempFms.DpiX, tempFms.DpiY, PixelFormats.Pbgra32, null);
+            // The PNG decodes to straight-alpha Bgra32, and the pixels are written back as such.
+            WriteableBitmap ColorSwap = new WriteableBitmap(tempFms.PixelWidth, tempFms.PixelHeight, tempFms.DpiX, tempFms.DpiY, PixelFormats.Bgra32, null);
             ColorSwap.WritePixels(new Int32Rect(0, 0, tempFms.PixelWidth, tempFms.PixelHeight), pixels, tempFms.PixelWidth * 4, 0);
+            iconStream.Dispose();
 
             return ToPNGBitmapImage(ColorSwap);
         }

@@ -19,6 +19,7 @@ namespace Kit_Studio_2021
         private void ImportCsv(bool partial)
         {
             OpenFileDialog ofd = new OpenFileDialog();
+            ofd.RestoreDirectory = true;
             ofd.InitialDirectory = initialSavePath;
             ofd.Filter = "CSV files (*.csv)|*.csv|All files (*.*)|*.*";
             ofd.Title = partial ? "Partial import of UniColor.bin from CSV ..." : "Full import of UniColor.bin from CSV ...";

@@ -234,7 +234,7 @@ namespace Kit_Studio_2021
                     {
                         // CurrentSaveManager
                         if (!CurrentSaveManager.FileEntries.ContainsKey("COMPREG"))
-                            CurrentSaveManager.FileEntries.Add("COMPREG", new SaveManager.FileEntry(Path.GetFileName(compBinFilePath)));
+                            CurrentSaveManager.FileEntries.Add("COMPREG", new SaveManager.FileEntry(Path.GetFileName(competitionRegulationBinFilePath)));
                         else
                             CurrentSaveManager.FileEntries["COMPREG"].NeedsSaving = false;
                     }
@@ -269,6 +269,8 @@ namespace Kit_Studio_2021
                     // CurrentSaveManager
                     if (!CurrentSaveManager.FileEntries.ContainsKey("EDIT"))
                         CurrentSaveManager.FileEntries.Add("EDIT", new SaveManager.FileEntry(Path.GetFileName(edit_path)));
+                    else
+                        CurrentSaveManager.FileEntries["EDIT"].NeedsSaving = false;
                 }
                 catch (Exception)
                 {
@@ -623,6 +625,8 @@ namespace Kit_Studio_2021
                 lvLicensedTeams.ItemsSource = StaticStructures.UnicolorEntries.Where(item => item.Key < maskUnlicensedRegular);
                 lvUnlicensedTeams.ItemsSource = StaticStructures.UnicolorEntries.Where(item => item.Key > maskUnlicensedRegular);
             }
+            else
+                throw new Exception();
         }
         private void LoadRefColorEntries(string fName)
         {
@@ -713,6 +717,8 @@ namespace Kit_Studio_2021
 
                 lvRefs.ItemsSource = StaticStructures.RefcolorEntries;
             }
+            else
+                throw new Exception();
         }
     }
 }
