@@ -82,12 +82,12 @@ namespace Kit_Studio_2021
             }
             // The .ftex path is globalRoot, then PathRoot, then FileName, made absolute. A rooted
             // PathRoot or FileName replaces everything before it in Path.Combine.
-            string fileName = Path.GetFullPath(Path.Combine(Properties.Settings.Default.globalRoot, PathRoot, FileName));
+            string ftexPath = Path.GetFullPath(Path.Combine(Properties.Settings.Default.globalRoot, PathRoot, FileName));
             // Replace swaps every ".ftex" in the name, not just the extension. A name containing
             // ".ftex" twice gets both swapped.
             string outfile = FileName.Replace(".ftex", ".dds");
 
-            if (File.Exists(fileName))
+            if (File.Exists(ftexPath))
             {
                 string appRoot = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 string path = Path.Combine(appRoot, "temp");
@@ -103,7 +103,7 @@ namespace Kit_Studio_2021
                     startInfo.WorkingDirectory = appRoot + "\\dll";
                     startInfo.FileName = appRoot + "\\dll\\FtexTool.exe";
                     startInfo.UseShellExecute = false;
-                    startInfo.Arguments = "-o \"" + appRoot + "\\temp\" " + "\"" + fileName + "\"";
+                    startInfo.Arguments = "-o \"" + appRoot + "\\temp\" " + "\"" + ftexPath + "\"";
                     startInfo.CreateNoWindow = true;
                     try
                     {

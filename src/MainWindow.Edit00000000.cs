@@ -33,48 +33,48 @@ namespace Kit_Studio_2021
             if (body != null)
             {
 
-                int fileHeaderEntrySize = 0x10;
-                int fileHeaderEntries = body.Length / fileHeaderEntrySize;
+                int entrySize = 0x10;
+                int numEntries = body.Length / entrySize;
 
-                for (int i = 0; i < fileHeaderEntries; i++)
+                for (int i = 0; i < numEntries; i++)
                 {
 
-                    byte[] slice = body.Slice(i * fileHeaderEntrySize, fileHeaderEntrySize);
-                    int unique_id = BitConverter.ToInt16(slice.Slice(0, 2), 0);
+                    byte[] slice = body.Slice(i * entrySize, entrySize);
+                    int teamId = BitConverter.ToInt16(slice.Slice(0, 2), 0);
 
-                    int flags = 4;
-                    byte[] integerColor_1 = slice.Slice(0x04, 0x03);
-                    byte[] integerColor_2 = slice.Slice(0x07, 0x03);
-                    byte[] integerColor_3 = slice.Slice(0x0A, 0x03);
-                    byte[] integerColor_4 = slice.Slice(0x0D, 0x03);
+                    int numColors = 4;
+                    byte[] colorBytes_1 = slice.Slice(0x04, 0x03);
+                    byte[] colorBytes_2 = slice.Slice(0x07, 0x03);
+                    byte[] colorBytes_3 = slice.Slice(0x0A, 0x03);
+                    byte[] colorBytes_4 = slice.Slice(0x0D, 0x03);
 
-                    var wpfColor_1 = new Color { R = integerColor_1[0], G = integerColor_1[1], B = integerColor_1[2], A = 255 };
-                    var wpfColor_2 = new Color { R = integerColor_2[0], G = integerColor_2[1], B = integerColor_2[2], A = 255 };
-                    var wpfColor_3 = new Color { R = integerColor_3[0], G = integerColor_3[1], B = integerColor_3[2], A = 255 };
-                    var wpfColor_4 = new Color { R = integerColor_4[0], G = integerColor_4[1], B = integerColor_4[2], A = 255 };
+                    var wpfColor_1 = new Color { R = colorBytes_1[0], G = colorBytes_1[1], B = colorBytes_1[2], A = 255 };
+                    var wpfColor_2 = new Color { R = colorBytes_2[0], G = colorBytes_2[1], B = colorBytes_2[2], A = 255 };
+                    var wpfColor_3 = new Color { R = colorBytes_3[0], G = colorBytes_3[1], B = colorBytes_3[2], A = 255 };
+                    var wpfColor_4 = new Color { R = colorBytes_4[0], G = colorBytes_4[1], B = colorBytes_4[2], A = 255 };
 
                     List<TeamColors> teamColors = new List<TeamColors>();
-                    var uce = getUniColorEntry(unique_id);
+                    var uce = getUniColorEntry(teamId);
                     teamColors.Add(new TeamColors { Color1 = wpfColor_1, Color2 = wpfColor_2, Color3 = wpfColor_3, Color4 = wpfColor_4, TeamUce = uce });
 
                     string full_team_name = "";
                     // The regular name is preferred. If that is missing, the ACL name is used
                     // under the masked id and gets " (ACL)" added.
-                    if (StaticStructures.Teams.ContainsKey(unique_id) || StaticStructures.Teams.ContainsKey(unique_id + maskACL))
+                    if (StaticStructures.Teams.ContainsKey(teamId) || StaticStructures.Teams.ContainsKey(teamId + maskACL))
                     {
-                        full_team_name = StaticStructures.Teams[unique_id].Where(pair => pair.Key == "(REGULAR)").ElementAtOrDefault(0).Value?.ElementAtOrDefault(0);
+                        full_team_name = StaticStructures.Teams[teamId].Where(pair => pair.Key == "(REGULAR)").ElementAtOrDefault(0).Value?.ElementAtOrDefault(0);
                         if (full_team_name == null)
                         {
-                            full_team_name = StaticStructures.Teams[unique_id + maskACL].Where(pair => pair.Key == "(ACL)").ElementAtOrDefault(0).Value?.ElementAtOrDefault(0);
+                            full_team_name = StaticStructures.Teams[teamId + maskACL].Where(pair => pair.Key == "(ACL)").ElementAtOrDefault(0).Value?.ElementAtOrDefault(0);
                             if (full_team_name != null)
                                 full_team_name += " (ACL)";
                         }
                     }
 
-                    TeamColorEntry tce = new TeamColorEntry(unique_id, full_team_name, flags, teamColors);
+                    TeamColorEntry tce = new TeamColorEntry(teamId, full_team_name, numColors, teamColors);
                     // Add throws on a duplicate id, and the dictionary is not cleared here, so
                     // loading twice fails.
-                    StaticStructures.TeamcolorEntries.Add(unique_id, tce);
+                    StaticStructures.TeamcolorEntries.Add(teamId, tce);
 
                 }
 
@@ -93,11 +93,11 @@ namespace Kit_Studio_2021
             byte[] body = ReadCompressedFile(fName);
             if (body != null)
             {
-                int fileHeaderEntrySize = 0x8;
-                int fileHeaderEntries = body.Length / fileHeaderEntrySize;
-                for (int i = 0; i < fileHeaderEntries; i++)
+                int entrySize = 0x8;
+                int numEntries = body.Length / entrySize;
+                for (int i = 0; i < numEntries; i++)
                 {
-                    byte[] slice = body.Slice(i * fileHeaderEntrySize, fileHeaderEntrySize);
+                    byte[] slice = body.Slice(i * entrySize, entrySize);
                     int teamId = BitConverter.ToInt32(slice.Slice(0, 4), 0);
                     byte badgeIdHome = slice.Slice(4, 1)[0];
                     byte badgeIdAway = slice.Slice(5, 1)[0];
@@ -126,8 +126,8 @@ namespace Kit_Studio_2021
                         firstLeagueFound = StaticStructures.Competitionentry_LeagueEntries[teamId].CompName;
                     }
 
-                    BadgeDataEntry dei = new BadgeDataEntry(teamId, full_team_name, firstLeagueFound, badgesList);
-                    StaticStructures.BadgeDataEntries.Add(teamId, dei);
+                    BadgeDataEntry badgeDataEntry = new BadgeDataEntry(teamId, full_team_name, firstLeagueFound, badgesList);
+                    StaticStructures.BadgeDataEntries.Add(teamId, badgeDataEntry);
                 }
 
                 lvBadgeData.ItemsSource = StaticStructures.BadgeDataEntries;
@@ -145,22 +145,22 @@ namespace Kit_Studio_2021
             byte[] body = ReadCompressedFile(fName);
             if (body != null)
             {
-                int fileHeaderEntrySize = 0x24;
-                int fileHeaderEntries = body.Length / fileHeaderEntrySize;
-                for (int i = 0; i < fileHeaderEntries; i++)
+                int entrySize = 0x24;
+                int numEntries = body.Length / entrySize;
+                for (int i = 0; i < numEntries; i++)
                 {
-                    byte[] slice = body.Slice(i * fileHeaderEntrySize, fileHeaderEntrySize);
-                    byte teamId = slice.Slice(5, 1)[0];
+                    byte[] slice = body.Slice(i * entrySize, entrySize);
+                    byte compId = slice.Slice(5, 1)[0];
                     byte[] namePart = slice.Slice(8, 28);
                     int length = namePart.TakeWhile(b => b != 0).Count();
                     string competitionName = Encoding.UTF8.GetString(namePart, 0, length).Replace("\0", "");
                     byte flags1 = slice.Slice(6, 1)[0];
                     byte bitToCheck = 0x20;
                     // Bit 5 of the byte at offset 6 is the licence bit.
-                    bool isLeague = (flags1 & bitToCheck) >> 5 == 1;
+                    bool isLicensed = (flags1 & bitToCheck) >> 5 == 1;
 
-                    StaticStructures.Competitions_Full.Add(teamId, new CompetitionEntry(teamId, competitionName, isLeague, "", 0, false, false));
-                    StaticStructures.Competitions.Add(teamId, competitionName);
+                    StaticStructures.Competitions_Full.Add(compId, new CompetitionEntry(compId, competitionName, isLicensed, "", 0, false, false));
+                    StaticStructures.Competitions.Add(compId, competitionName);
                 }
             }
             else
@@ -198,7 +198,7 @@ namespace Kit_Studio_2021
 
             int idSize = 4;
             int startRefs = 0x30;
-            int noRefs = 10;
+            int numRefs = 10;
 
             byte[] edit00000000Bytes = decrypted_body_buff.Slice(startIndex, endIndex - startIndex);
             for (int i = 0; i < totalEntries; i++)
@@ -209,11 +209,11 @@ namespace Kit_Studio_2021
                 if (id == stopTeamID)
                     break;
 
-                byte[] slice2 = slice.Slice(startRefs, idSize * noRefs);
-                TeamEntry te = new TeamEntry(id, new List<KitRef>(noRefs));
-                for (int j = 0; j < noRefs; j++)
+                byte[] refs = slice.Slice(startRefs, idSize * numRefs);
+                TeamEntry te = new TeamEntry(id, new List<KitRef>(numRefs));
+                for (int j = 0; j < numRefs; j++)
                 {
-                    KitRef kr = new KitRef(BitConverter.ToUInt32(slice2.Slice(j * idSize, idSize), 0), "999");
+                    KitRef kr = new KitRef(BitConverter.ToUInt32(refs.Slice(j * idSize, idSize), 0), "999");
                     te.KitRefEntries.Add(kr);
                 }
                 // Dictionary.Add throws if the same team id appears twice before the stop id.
@@ -353,7 +353,7 @@ namespace Kit_Studio_2021
 
             int idSize = 4;
             int startRefs = 0x30;
-            int noRefs = 10;
+            int numRefs = 10;
 
             // The slice is used only to read ids, and the writes target decrypted_body_buff
             // directly. Reading from the slice relies on the ids in the buffer not changing during
@@ -367,12 +367,12 @@ namespace Kit_Studio_2021
                     break;
                 if (TeamsToSyncKitRefs.Contains(id))
                 {
-                    for (int j = 0; j < noRefs; j++)
+                    for (int j = 0; j < numRefs; j++)
                     {
                         KitRef kr = TeamEntries[id].KitRefEntries[j];
-                        byte[] slice2 = new byte[idSize];
-                        slice2 = BitConverter.GetBytes(kr.KitRefID);
-                        Buffer.BlockCopy(slice2, 0, decrypted_body_buff, startIndex + i * entrySize + startRefs + j * idSize, slice2.Length);
+                        byte[] refBytes = new byte[idSize];
+                        refBytes = BitConverter.GetBytes(kr.KitRefID);
+                        Buffer.BlockCopy(refBytes, 0, decrypted_body_buff, startIndex + i * entrySize + startRefs + j * idSize, refBytes.Length);
                     }
                 }
             }
@@ -388,7 +388,7 @@ namespace Kit_Studio_2021
 
             // encrypt edited file
 
-            ProcessStartInfo start2 = new ProcessStartInfo
+            ProcessStartInfo start = new ProcessStartInfo
             {
                 WorkingDirectory = "." + @"\dll",
                 FileName = "." + @"\dll\encrypter21.exe",
@@ -399,7 +399,7 @@ namespace Kit_Studio_2021
 
             try
             {
-                using (Process proc = Process.Start(start2))
+                using (Process proc = Process.Start(start))
                 {
                     proc.WaitForExit();
                 }
@@ -470,19 +470,19 @@ namespace Kit_Studio_2021
                 kit = ke.KitType - 48;
 
 
-            uint defValue = 0xFFFFC000;
+            uint kitRefId = 0xFFFFC000;
             if (!nonRegularKit)
             {
                 // The team id fills the bits from 0x4000 upward, the kit index fills the low bits,
                 // and 0x80 and 0x200 mark goalkeeper and away. The fields stay apart only while
                 // the kit index is below 0x80.
-                defValue = (uint)(teamID * 0x4000 + kit);
+                kitRefId = (uint)(teamID * 0x4000 + kit);
                 if (gkKit)
-                    defValue += 0x0080;
+                    kitRefId += 0x0080;
                 if (awayKit)
-                    defValue += 0x0200;
+                    kitRefId += 0x0200;
             }
-            return defValue;
+            return kitRefId;
         }
 
         /// <summary>
@@ -494,14 +494,14 @@ namespace Kit_Studio_2021
             try
             {
                 int offsetEditExe = 0xC;
-                uint offsetEditExeUint = BitConverter.ToUInt32(decrypted_body_buff.Slice(offsetEditExe, 4), 0);
-                editFileVersions.ExeVer = offsetEditExeUint.ToString();
-                lblEditVerExe.Content = "Exe: " + DotsBetweenTwoDigits(offsetEditExeUint.ToString());
+                uint editExeVersion = BitConverter.ToUInt32(decrypted_body_buff.Slice(offsetEditExe, 4), 0);
+                editFileVersions.ExeVer = editExeVersion.ToString();
+                lblEditVerExe.Content = "Exe: " + DotsBetweenTwoDigits(editExeVersion.ToString());
 
                 int offsetEditDp = 0x10;
-                uint offsetEditDpUint = BitConverter.ToUInt32(decrypted_body_buff.Slice(offsetEditDp, 4), 0);
-                editFileVersions.DpVer = offsetEditDpUint.ToString();
-                lblEditVerDP.Content = "DP: " + DotsBetweenTwoDigits(offsetEditDpUint.ToString());
+                uint editDpVersion = BitConverter.ToUInt32(decrypted_body_buff.Slice(offsetEditDp, 4), 0);
+                editFileVersions.DpVer = editDpVersion.ToString();
+                lblEditVerDP.Content = "DP: " + DotsBetweenTwoDigits(editDpVersion.ToString());
 
                 btnChangeEditVersion.IsEnabled = true;
             }
@@ -580,11 +580,11 @@ namespace Kit_Studio_2021
             var endIndex = 0x980D7C;
             int totalEntries = (endIndex - startIndex) / entrySize;
             int byteTerminator = 0x0;
-            int byteTeamIdCheckEnd = 0xFF;
+            int byteCompIdEnd = 0xFF;
 
             // The mask 0x30 covers bits 4–5 of the byte at offset 0x1F, where the sleeve badge
             // value is stored.
-            byte byteSleeveCompValue = Convert.ToByte("00110000", 2);
+            byte byteSleeveCompMask = Convert.ToByte("00110000", 2);
             int byteSleeveCompDefaultPos = 0X1F;
             int byteSleeveCompEditedBit = Convert.ToInt32("10000000", 2);
             int byteSleeveCompEditedPos = 0X20;
@@ -594,11 +594,11 @@ namespace Kit_Studio_2021
             for (int i = 0; i < totalEntries; i++)
             {
                 byte[] slice = edit00000000Bytes.Slice(i * entrySize, entrySize);
-                byte teamIdCheck = slice.Slice(0, 1)[0];
+                byte enabled = slice.Slice(0, 1)[0];
                 byte compFromSlice = slice.Slice(24, 1)[0];
                 // A zero first byte together with 0xFF in the competition byte ends the table.
                 // Entries after it are left untouched.
-                if (teamIdCheck == byteTerminator && compFromSlice == byteTeamIdCheckEnd)
+                if (enabled == byteTerminator && compFromSlice == byteCompIdEnd)
                     break;
 
                 // Only competitions present in both dictionaries are written. All other entries
@@ -610,7 +610,7 @@ namespace Kit_Studio_2021
                     // The value is shifted into bits 4–5, so only values 0–3 fit. Higher bits are
                     // cut off by the byte cast or by the mask.
                     var byteSleeveCompValueForFile = (byte)(StaticStructures.Competitions_Full[compFromSlice].SleeveBadgeValueFromEdit << 4); // 1 + 4 zeros
-                    byteSleeveCompValueForFile = (byte)((slice[byteSleeveCompDefaultPos] & (byteSleeveCompValue ^ 0xFF)) | byteSleeveCompValueForFile); // keep the original rest of bits and save sleevecomp value in the right bits
+                    byteSleeveCompValueForFile = (byte)((slice[byteSleeveCompDefaultPos] & (byteSleeveCompMask ^ 0xFF)) | byteSleeveCompValueForFile); // keep the original rest of bits and save sleevecomp value in the right bits
 
                     // Writes go to the full buffer at the absolute offset, because the slice is a
                     // separate array. Changing only the slice would not reach the file.

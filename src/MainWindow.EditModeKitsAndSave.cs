@@ -274,9 +274,9 @@ namespace Kit_Studio_2021
             int editModeStart = 9977144;
             int editModeEnd = 10307144;
             int editModeEntries = (editModeEnd - editModeStart) / entrySize;
-            uint nullKitMask = 4294950912;
+            uint nullKitRefId = 4294950912;
             // The blank entry is all zeros except its first four bytes, 00 C0 FF FF, which read
-            // little-endian give 0xFFFFC000 = 4294950912, the same id as nullKitMask.
+            // little-endian give 0xFFFFC000 = 4294950912, the same id as nullKitRefId.
             byte[] delEntry = new byte[entrySize];
             delEntry.Init(0);
             delEntry[0] = 0x00;
@@ -293,7 +293,7 @@ namespace Kit_Studio_2021
                 var kitRefsFound = AllEditModeKits.RemoveAll(kit => kit.KitRefID == kitRef.KitRefID);
                 for (int found = 0; found < kitRefsFound; found++)
                 {
-                    AllEditModeKits.Add(new EditModeKit(nullKitMask, delEntry));
+                    AllEditModeKits.Add(new EditModeKit(nullKitRefId, delEntry));
                 }
             }
 
@@ -370,7 +370,7 @@ namespace Kit_Studio_2021
             Inflater inflator = new Inflater();
             inflator.SetInput(compressed_buff);
 
-            MemoryStream compressed = new MemoryStream(compressed_buff.Length);
+            MemoryStream decompressed = new MemoryStream(compressed_buff.Length);
 
             try
             {
@@ -381,14 +381,14 @@ namespace Kit_Studio_2021
                     // A truncated or damaged stream stops giving output before its end.
                     if (read == 0 && !inflator.IsFinished)
                         throw new InvalidDataException("The compressed data is truncated or damaged.");
-                    compressed.Write(readBuffer, 0, read);
+                    decompressed.Write(readBuffer, 0, read);
                 }
 
-                return compressed.ToArray();
+                return decompressed.ToArray();
             }
             finally
             {
-                compressed.Close();
+                decompressed.Close();
             }
         }
 
@@ -416,13 +416,13 @@ namespace Kit_Studio_2021
             // compressed size and bytes 12..15 the uncompressed size, both as little-endian Int32.
             using (FileStream write = new FileStream(fName, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
             {
-                byte[] cumpressedFileHeader = { 0x00, 0x10, 0x81, 0x57, 0x45, 0x53, 0x59, 0x53,
+                byte[] compressedFileHeader = { 0x00, 0x10, 0x81, 0x57, 0x45, 0x53, 0x59, 0x53,
                                                 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00}; //16 bytes
 
                 // The uncompressed size is known now; the compressed size is only known after
                 // deflating, so bytes 8..11 stay zero until the header is rewritten below.
-                BitConverter.GetBytes(uncompressed_body_buff.Length).CopyTo(cumpressedFileHeader, 12);
-                write.Write(cumpressedFileHeader, 0, cumpressedFileHeader.Length);
+                BitConverter.GetBytes(uncompressed_body_buff.Length).CopyTo(compressedFileHeader, 12);
+                write.Write(compressedFileHeader, 0, compressedFileHeader.Length);
 
                 //get compressed buffer
                 byte[] compressed_buff = ZlibCompress(uncompressed_body_buff);
@@ -433,10 +433,10 @@ namespace Kit_Studio_2021
                 // The header is read back and written again with the compressed size at offset 8,
                 // so a reader can check that size against the file length minus 16.
                 write.Seek(0, SeekOrigin.Begin);
-                write.Read(cumpressedFileHeader, 0, cumpressedFileHeader.Length);
-                BitConverter.GetBytes(compressedSize).CopyTo(cumpressedFileHeader, 8);
+                write.Read(compressedFileHeader, 0, compressedFileHeader.Length);
+                BitConverter.GetBytes(compressedSize).CopyTo(compressedFileHeader, 8);
                 write.Seek(0, SeekOrigin.Begin);
-                write.Write(cumpressedFileHeader, 0, cumpressedFileHeader.Length);
+                write.Write(compressedFileHeader, 0, compressedFileHeader.Length);
 
                 lblStatus.Content = Path.GetFileName(fName) + " file saved!";
             }

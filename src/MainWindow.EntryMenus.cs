@@ -56,33 +56,33 @@ namespace Kit_Studio_2021
             // The twelve bytes after the header are four RGB triples, packed as 3 bytes each, read
             // in the order 1-1, 2-1, 1-2, 2-2. Alpha is always set to opaque because the file
             // stores no alpha.
-            byte[] tcFlags = readData.Slice(4, 12);
+            byte[] colorBytes = readData.Slice(4, 12);
 
-            byte[] bytes1 = tcFlags.Slice(0, 3);
+            byte[] bytes1 = colorBytes.Slice(0, 3);
             Color color11 = new Color() { R = bytes1[0], G = bytes1[1], B = bytes1[2], A = 255 };
-            byte[] bytes2 = tcFlags.Slice(3, 3);
+            byte[] bytes2 = colorBytes.Slice(3, 3);
             Color color21 = new Color() { R = bytes2[0], G = bytes2[1], B = bytes2[2], A = 255 };
-            byte[] bytes3 = tcFlags.Slice(6, 3);
+            byte[] bytes3 = colorBytes.Slice(6, 3);
             Color color12 = new Color() { R = bytes3[0], G = bytes3[1], B = bytes3[2], A = 255 };
-            byte[] bytes4 = tcFlags.Slice(9, 3);
+            byte[] bytes4 = colorBytes.Slice(9, 3);
             Color color22 = new Color() { R = bytes4[0], G = bytes4[1], B = bytes4[2], A = 255 };
 
             // The new colour set is linked to the kit entry ID that the current data gives for
             // this team, not to anything read from the file.
-            UniColorEntry uniColorId = getUniColorEntry(oldTeamId);
+            UniColorEntry uniColorEntry = getUniColorEntry(oldTeamId);
 
-            TeamColorEntry temp = new TeamColorEntry(oldTeamId, oldTeamName, tcCount, new List<TeamColors>(4))
+            TeamColorEntry importedEntry = new TeamColorEntry(oldTeamId, oldTeamName, tcCount, new List<TeamColors>(4))
             {
                 TeamColors =
                 {
-                    new TeamColors(color11, color21, color12, color22, uniColorId),
+                    new TeamColors(color11, color21, color12, color22, uniColorEntry),
                 }
             };
             // Import only replaces an existing entry and never adds one. If the team has no colour
             // entry, the parsed data is dropped and the status reports failure.
             if (StaticStructures.TeamcolorEntries.ContainsKey(oldTeamId))
             {
-                StaticStructures.TeamcolorEntries[oldTeamId] = temp;
+                StaticStructures.TeamcolorEntries[oldTeamId] = importedEntry;
 
                 // Save the current selection
                 int currentIndex = lvTeamColors.SelectedIndex;
@@ -144,19 +144,19 @@ namespace Kit_Studio_2021
             byte kitCount = readData.Slice(4, 1)[0];
             byte[] kits = readData.Slice(5, 80);
 
-            UniColorEntry temp = new UniColorEntry(oldTeamId, realId, kitCount, oldTeamName, new List<KitEntry>(10));
+            UniColorEntry importedEntry = new UniColorEntry(oldTeamId, realId, kitCount, oldTeamName, new List<KitEntry>(10));
 
             // All ten slots are always read, so every imported entry holds exactly ten KitEntry
             // objects.
-            for (int kiti = 0; kiti < 10; kiti++)
+            for (int kitIndex = 0; kitIndex < 10; kitIndex++)
             {
                 // Each 8-byte slot is laid out as type, icon, then the primary RGB and the
                 // secondary RGB.
-                byte[] currentKit = kits.Slice(kiti * kitEntryLength, kitEntryLength);
+                byte[] currentKit = kits.Slice(kitIndex * kitEntryLength, kitEntryLength);
                 byte kitType = currentKit.Slice(0, 1)[0];
                 // Slots at or past the stored kit count are marked with type 255, whatever their
                 // bytes hold. For example, with a count of 3, slots 3 to 9 all get type 255.
-                if (kiti >= kitCount) kitType = 255;
+                if (kitIndex >= kitCount) kitType = 255;
 
 
                 byte icon = currentKit.Slice(1, 1)[0];
@@ -166,11 +166,11 @@ namespace Kit_Studio_2021
                 Color primary = new Color() { R = bytes1[0], G = bytes1[1], B = bytes1[2], A = 255 };
                 Color secondary = new Color() { R = bytes2[0], G = bytes2[1], B = bytes2[2], A = 255 };
                 KitEntry ke = new KitEntry(kitType, icon, primary, secondary);
-                temp.KitEntries.Add(ke);
+                importedEntry.KitEntries.Add(ke);
             }
             if (StaticStructures.UnicolorEntries.ContainsKey(oldTeamId))
             {
-                StaticStructures.UnicolorEntries[oldTeamId] = temp;
+                StaticStructures.UnicolorEntries[oldTeamId] = importedEntry;
 
                 // Save the current selection
                 int currentIndex = lvLicensedTeams.SelectedIndex;
@@ -429,18 +429,18 @@ namespace Kit_Studio_2021
 
         private void miExportCsv_Click(object sender, RoutedEventArgs e)
         {
-            SaveFileDialog op = new SaveFileDialog();
-            op.RestoreDirectory = true;
-            op.InitialDirectory = initialSavePath;
-            op.ValidateNames = true;
-            op.FileName = "export_UniColor.csv";
-            op.DefaultExt = ".csv";
-            op.Filter = "CSV files (*.csv)|*.csv|All files (*.*)|*.*";
-            op.Title = "Export UniColor.bin to CSV ...";
+            SaveFileDialog sfd = new SaveFileDialog();
+            sfd.RestoreDirectory = true;
+            sfd.InitialDirectory = initialSavePath;
+            sfd.ValidateNames = true;
+            sfd.FileName = "export_UniColor.csv";
+            sfd.DefaultExt = ".csv";
+            sfd.Filter = "CSV files (*.csv)|*.csv|All files (*.*)|*.*";
+            sfd.Title = "Export UniColor.bin to CSV ...";
 
-            if (op.ShowDialog() == true)
+            if (sfd.ShowDialog() == true)
             {
-                string filePath = op.FileName;
+                string filePath = sfd.FileName;
                 // An existing file is first copied to a .bak file next to it, overwriting any
                 // earlier backup, before it is truncated.
                 if (File.Exists(filePath))

@@ -42,12 +42,12 @@ namespace Kit_Studio_2021
         {
             Stream iconStream = Application.GetResourceStream(new Uri(String.Format("/Kit%20Studio%202021;component/resources/{0}.png", aIconType), UriKind.RelativeOrAbsolute)).Stream;
 
-            BitmapFrame tempFms = BitmapDecoder.Create(iconStream, BitmapCreateOptions.None, BitmapCacheOption.Default).Frames[0];
+            BitmapFrame iconFrame = BitmapDecoder.Create(iconStream, BitmapCreateOptions.None, BitmapCacheOption.Default).Frames[0];
 
-            byte[] pixels = new byte[tempFms.PixelWidth * tempFms.PixelHeight * 4];
+            byte[] pixels = new byte[iconFrame.PixelWidth * iconFrame.PixelHeight * 4];
             // The stride of PixelWidth*4 assumes a 32-bit pixel format; a PNG decoded to another
             // format would make CopyPixels throw or misread channels.
-            tempFms.CopyPixels(pixels, tempFms.PixelWidth * 4, 0);
+            iconFrame.CopyPixels(pixels, iconFrame.PixelWidth * 4, 0);
 
             // Each pixel is 4 bytes in B,G,R,A order, so the loop runs PixelWidth*PixelHeight
             // times; pixels is never resized, so any partial trailing bytes are ignored.
@@ -82,8 +82,8 @@ namespace Kit_Studio_2021
             }
 
             // The PNG decodes to straight-alpha Bgra32, and the pixels are written back as such.
-            WriteableBitmap ColorSwap = new WriteableBitmap(tempFms.PixelWidth, tempFms.PixelHeight, tempFms.DpiX, tempFms.DpiY, PixelFormats.Bgra32, null);
-            ColorSwap.WritePixels(new Int32Rect(0, 0, tempFms.PixelWidth, tempFms.PixelHeight), pixels, tempFms.PixelWidth * 4, 0);
+            WriteableBitmap ColorSwap = new WriteableBitmap(iconFrame.PixelWidth, iconFrame.PixelHeight, iconFrame.DpiX, iconFrame.DpiY, PixelFormats.Bgra32, null);
+            ColorSwap.WritePixels(new Int32Rect(0, 0, iconFrame.PixelWidth, iconFrame.PixelHeight), pixels, iconFrame.PixelWidth * 4, 0);
             iconStream.Dispose();
 
             return ToPNGBitmapImage(ColorSwap);

@@ -421,7 +421,7 @@ namespace Kit_Studio_2021
                     byte leagueInfoFlag1 = 0b10000000;
                     // The top bit of byte 83 flags a national team, shown as "NT". Otherwise the
                     // field is empty.
-                    string isNTm = (leagueInfo1 & leagueInfoFlag1) >> 7 == 1 ? "NT" : "";
+                    string nationalTeam = (leagueInfo1 & leagueInfoFlag1) >> 7 == 1 ? "NT" : "";
 
                     byte leagueInfo2 = class_data.Slice(79, 1)[0];
                     byte leagueInfoFlag2 = 0b01110000;
@@ -449,7 +449,7 @@ namespace Kit_Studio_2021
 
                     // Teams is keyed by ID and Add is used, so a duplicate ID within the file
                     // throws. Open then reports Team.bin as unloadable.
-                    StaticStructures.Teams.Add(id, new KeyValuePair<string, string[]>(teamType, new string[] { teamName, isNTm, leagueClassification }));
+                    StaticStructures.Teams.Add(id, new KeyValuePair<string, string[]>(teamType, new string[] { teamName, nationalTeam, leagueClassification }));
                 }
             }
             else

@@ -17,13 +17,13 @@ namespace Kit_Studio_2021
             {
                 TeamColorEntry entry = item.Value;
                     
-                int ht = entry.TeamId;
-                short sht = (short)ht;
+                int teamId = entry.TeamId;
+                short shortTeamId = (short)teamId;
 
                 // The team ID is cut to 16 bits, so only IDs up to 32767 come back unchanged. Each
                 // record is a 2-byte ID, a 2-byte colour count, then 12 bytes per colour set. For
                 // example, 3 sets give 4 + 36 = 40 bytes.
-                ms.Write(System.BitConverter.GetBytes(sht), 0, 2);//TeamID
+                ms.Write(System.BitConverter.GetBytes(shortTeamId), 0, 2);//TeamID
                 // NumColors is written as stored, not counted from the list. It must match the
                 // number of TeamColors items, or every later record is read at the wrong offset.
                 ms.Write(System.BitConverter.GetBytes(entry.NumColors), 0, 2);//NumColors
@@ -61,20 +61,20 @@ namespace Kit_Studio_2021
             {
                 BadgeDataEntry entry = item.Value;
 
-                int ht = entry.TeamId;
+                int teamId = entry.TeamId;
 
                 // Each record is 8 bytes: a 4-byte team ID, three single-byte badge IDs and one
                 // zero pad byte.
-                ms.Write(System.BitConverter.GetBytes(ht), 0, 4);
+                ms.Write(System.BitConverter.GetBytes(teamId), 0, 4);
 
                 // Only the first BadgeEntry is written, and it must exist or indexing throws. Only
                 // the low byte of each ID is kept, so IDs must stay within 0–255.
-                short hht = (short)entry.BadgeEntry[0].BadgeIDHome;
-                ms.Write(System.BitConverter.GetBytes(hht), 0, 1);//4, Badge_ID_Home
-                hht = (short)entry.BadgeEntry[0].BadgeIDAway;
-                ms.Write(System.BitConverter.GetBytes(hht), 0, 1);//5, Badge_ID_Away
-                hht = (short)entry.BadgeEntry[0].BadgeIDNTUnk;
-                ms.Write(System.BitConverter.GetBytes(hht), 0, 1);//6, Badge_ID_NT_Unk
+                short badgeId = (short)entry.BadgeEntry[0].BadgeIDHome;
+                ms.Write(System.BitConverter.GetBytes(badgeId), 0, 1);//4, Badge_ID_Home
+                badgeId = (short)entry.BadgeEntry[0].BadgeIDAway;
+                ms.Write(System.BitConverter.GetBytes(badgeId), 0, 1);//5, Badge_ID_Away
+                badgeId = (short)entry.BadgeEntry[0].BadgeIDNTUnk;
+                ms.Write(System.BitConverter.GetBytes(badgeId), 0, 1);//6, Badge_ID_NT_Unk
                 // The pad byte keeps every record at 8 bytes.
                 ms.WriteByte(0x00);//7, End of record / Padding
             }
@@ -89,41 +89,41 @@ namespace Kit_Studio_2021
             // unchanged.
             byte[] allBytes = ReadCompressedFile(saveName);
 
-            int r_data_length = 36;
+            int recordLength = 36;
             // Integer division drops a trailing partial record. A 100-byte file holds 2 full
             // records, and its last 28 bytes are copied back untouched.
-            int count = allBytes.Length / r_data_length;
+            int count = allBytes.Length / recordLength;
 
-            for (int cc = 0; cc < count; cc++)
+            for (int i = 0; i < count; i++)
             {
-                byte[] record_bytes = allBytes.Slice(cc * r_data_length, r_data_length);
+                byte[] record_bytes = allBytes.Slice(i * recordLength, recordLength);
 
                 // Byte 5 of a record is the competition ID and byte 6 holds flags. Bit 0x20 of the
                 // flags is the licence bit.
-                byte cmpId = record_bytes.Slice(5, 1)[0];
-                byte val = record_bytes.Slice(6, 1)[0];
+                byte compId = record_bytes.Slice(5, 1)[0];
+                byte flags = record_bytes.Slice(6, 1)[0];
                 byte LicMask = 0x20;
 
                 // A competition listed in both dictionaries is licensed, because the unlicense
                 // lookup only runs in the else branch.
-                if (CompetitionsToLicense.ContainsKey(cmpId))
+                if (CompetitionsToLicense.ContainsKey(compId))
                 {
-                    if ((val & LicMask) == 0)
+                    if ((flags & LicMask) == 0)
                     {
                         // Setting the bit: 0x05 | 0x20 = 0x25. The write is skipped when the bit
                         // is already set.
-                        allBytes[cc * r_data_length + 6] = (byte)(val | LicMask);
+                        allBytes[i * recordLength + 6] = (byte)(flags | LicMask);
                     }
                 }
                 else
                 {
-                    if (CompetitionsToUnlicense.ContainsKey(cmpId))
+                    if (CompetitionsToUnlicense.ContainsKey(compId))
                     {
-                        if ((val & LicMask) > 0)
+                        if ((flags & LicMask) > 0)
                         {
                             // LicMask ^ 0xff is 0xDF, so 0x25 & 0xDF = 0x05. Only the licence bit
                             // is cleared.
-                            allBytes[cc * r_data_length + 6] = (byte)(val & (LicMask ^ 0xff));
+                            allBytes[i * recordLength + 6] = (byte)(flags & (LicMask ^ 0xff));
                         }
                     }
                 }
@@ -194,95 +194,95 @@ namespace Kit_Studio_2021
                 if (selItem._Key == 0xff)
                 {
                     KitEntry obj = ((KitEntry)(sender as System.Windows.Controls.ComboBox).DataContext);
-                    System.Windows.Media.Color v = new System.Windows.Media.Color();
-                    v.A = (byte)0xff;
-                    v.R = (byte)0xff;
-                    v.G = (byte)0xff;
-                    v.B = (byte)0xff;
-                    obj.Color1 = v;
-                    obj.Color2 = v;
+                    System.Windows.Media.Color white = new System.Windows.Media.Color();
+                    white.A = (byte)0xff;
+                    white.R = (byte)0xff;
+                    white.G = (byte)0xff;
+                    white.B = (byte)0xff;
+                    obj.Color1 = white;
+                    obj.Color2 = white;
                     obj.IconType = 0;
                     obj.KitType = 0xff;
                     obj.KitTypeName = "Unused"; 
                     obj.KitTypeOrder = "99";
                 }
-                // Keys 0–15 are player kits and 16 is the goalkeeper kit, which matches the ku <
+                // Keys 0–15 are player kits and 16 is the goalkeeper kit, which matches the kitType <
                 // 0x10 split below.
                 if (selItem._Key >= 0 && selItem._Key <= 16)
                 {
                     var uni_id = ((System.Collections.Generic.KeyValuePair<int, UniColorEntry>)this.lvLicensedTeams.SelectedValue).Value.RealId;
-                    var ku = (byte)selItem._Key;
+                    var kitType = (byte)selItem._Key;
                     var team_id = ((System.Collections.Generic.KeyValuePair<int, UniColorEntry>)this.lvLicensedTeams.SelectedValue).Value.TeamId;
 
-                    string kn = StaticStructures.kitTypeNamePairs[ku][0];
+                    string kitName = StaticStructures.kitTypeNamePairs[kitType][0];
 
-                    var kcfn = uni_id.ToString() + "_" + StaticStructures.getKitConfigFileTypePrefix(uni_id, team_id, ku) +
-                        "_" + StaticStructures.getKitConfigFileGkOrPlayer(ku) + StaticStructures.getKitConfigFileNumber(ku) + "_realUni.bin";
+                    var kitConfigFileName = uni_id.ToString() + "_" + StaticStructures.getKitConfigFileTypePrefix(uni_id, team_id, kitType) +
+                        "_" + StaticStructures.getKitConfigFileGkOrPlayer(kitType) + StaticStructures.getKitConfigFileNumber(kitType) + "_realUni.bin";
 
-                    var path = System.IO.Path.GetFullPath(System.IO.Path.Combine(Properties.Settings.Default.globalRoot, PathRoots.kit_configs_root, uni_id.ToString(), kcfn));
+                    var path = System.IO.Path.GetFullPath(System.IO.Path.Combine(Properties.Settings.Default.globalRoot, PathRoots.kit_configs_root, uni_id.ToString(), kitConfigFileName));
 
                     // A config file is only offered for creation when none exists. An existing
                     // file is never overwritten here.
                     if (!System.IO.File.Exists(path))
                     {
-                        var result = System.Windows.MessageBox.Show(string.Format("Kit config file {0} for kit \"{1}\" does not exist. Would you like to create dummy (blank) config file for this kit?", kcfn, kn),
+                        var result = System.Windows.MessageBox.Show(string.Format("Kit config file {0} for kit \"{1}\" does not exist. Would you like to create dummy (blank) config file for this kit?", kitConfigFileName, kitName),
                             "INFO", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question, System.Windows.MessageBoxResult.No);
                         if (result == System.Windows.MessageBoxResult.Yes)
                         {
-                            byte[] kcfb = Kit_Studio_2021.Properties.Resources.dummy_realUni;
+                            byte[] kitConfigBytes = Kit_Studio_2021.Properties.Resources.dummy_realUni;
                             // Each name goes into a 16-byte zero-filled slot. The slots start at
                             // 0x28 and follow every 0x10 bytes up to 0x68. A name longer than 16
                             // bytes makes CopyTo throw. The longest suffix, "_chest", gives 13
                             // bytes with a 4-digit uni ID.
-                            byte[] d_ = new byte[16];
+                            byte[] nameSlot = new byte[16];
 
-                            byte o1 = 0x28;
-                            byte o2 = 0x38;
-                            byte o3 = 0x48;
-                            byte o4 = 0x58;
-                            byte o5 = 0x68;
+                            byte kitFileOffset = 0x28;
+                            byte backNumbersFileOffset = 0x38;
+                            byte chestNumbersFileOffset = 0x48;
+                            byte legNumbersFileOffset = 0x58;
+                            byte nameFontFileOffset = 0x68;
 
                             string prefix = "";
                             // Team IDs above 0x10000 get prefix "a", all others get "u". The uni
-                            // ID is then padded to 4 digits. For example, uni_id 12 with ku 2
-                            // gives "u0012p3", and with ku 16 gives "u0012g1".
+                            // ID is then padded to 4 digits. For example, uni_id 12 with kitType 2
+                            // gives "u0012p3", and with kitType 16 gives "u0012g1".
                             if (team_id > 0x10000) prefix += "a";
                             else prefix += "u";
                             prefix += uni_id.ToString().PadLeft(4, '0');
 
-                            if (ku < 0x10)
+                            if (kitType < 0x10)
                             {
-                                prefix += "p"; prefix += (ku + 1).ToString();
+                                prefix += "p"; prefix += (kitType + 1).ToString();
                             }
                             else
                                 prefix += "g1";
 
                             // The buffer is cleared before each name, so a shorter name does not
                             // keep the tail of the previous one.
-                            d_.Init(0x00);
-                            System.Text.Encoding.UTF8.GetBytes(prefix).CopyTo(d_, 0);
-                            d_.CopyTo(kcfb, o1);
+                            nameSlot.Init(0x00);
+                            System.Text.Encoding.UTF8.GetBytes(prefix).CopyTo(nameSlot, 0);
+                            nameSlot.CopyTo(kitConfigBytes, kitFileOffset);
 
-                            d_.Init(0x00);
-                            System.Text.Encoding.UTF8.GetBytes(prefix + "_back").CopyTo(d_, 0);
-                            d_.CopyTo(kcfb, o2);
+                            nameSlot.Init(0x00);
+                            System.Text.Encoding.UTF8.GetBytes(prefix + "_back").CopyTo(nameSlot, 0);
+                            nameSlot.CopyTo(kitConfigBytes, backNumbersFileOffset);
 
-                            d_.Init(0x00);
-                            System.Text.Encoding.UTF8.GetBytes(prefix + "_chest").CopyTo(d_, 0);
-                            d_.CopyTo(kcfb, o3);
+                            nameSlot.Init(0x00);
+                            System.Text.Encoding.UTF8.GetBytes(prefix + "_chest").CopyTo(nameSlot, 0);
+                            nameSlot.CopyTo(kitConfigBytes, chestNumbersFileOffset);
 
-                            d_.Init(0x00);
-                            System.Text.Encoding.UTF8.GetBytes(prefix + "_leg").CopyTo(d_, 0);
-                            d_.CopyTo(kcfb, o4);
+                            nameSlot.Init(0x00);
+                            System.Text.Encoding.UTF8.GetBytes(prefix + "_leg").CopyTo(nameSlot, 0);
+                            nameSlot.CopyTo(kitConfigBytes, legNumbersFileOffset);
 
-                            d_.Init(0x00);
-                            System.Text.Encoding.UTF8.GetBytes(prefix + "_name").CopyTo(d_, 0);
-                            d_.CopyTo(kcfb, o5);
+                            nameSlot.Init(0x00);
+                            System.Text.Encoding.UTF8.GetBytes(prefix + "_name").CopyTo(nameSlot, 0);
+                            nameSlot.CopyTo(kitConfigBytes, nameFontFileOffset);
 
                             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
                             using (var fs = new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None))
                             {
-                                fs.Write(kcfb, 0, kcfb.Length);
+                                fs.Write(kitConfigBytes, 0, kitConfigBytes.Length);
                             }
                         }
                     }
@@ -303,13 +303,13 @@ namespace Kit_Studio_2021
                 if (selItem._Key == 0xff)
                 {
                     RefKitEntry obj = ((RefKitEntry)(sender as System.Windows.Controls.ComboBox).DataContext);
-                    System.Windows.Media.Color v = new System.Windows.Media.Color();
-                    v.A = (byte)0xff;
-                    v.R = (byte)0xff;
-                    v.G = (byte)0xff;
-                    v.B = (byte)0xff;
-                    obj.Color1 = v;
-                    obj.Color2 = v;
+                    System.Windows.Media.Color white = new System.Windows.Media.Color();
+                    white.A = (byte)0xff;
+                    white.R = (byte)0xff;
+                    white.G = (byte)0xff;
+                    white.B = (byte)0xff;
+                    obj.Color1 = white;
+                    obj.Color2 = white;
                     obj.IconType = 0;
                     obj.KitType = 0xff;
                     obj.KitTypeName = "Unused";
@@ -337,12 +337,12 @@ namespace Kit_Studio_2021
 
         private void cpColor1_SelectedColorChanged(System.Object sender, System.Windows.RoutedPropertyChangedEventArgs<System.Windows.Media.Color?> e)
         {
-            System.Windows.Media.Color? color1 = e.OldValue;
-            System.Windows.Media.Color? color2 = e.NewValue;
+            System.Windows.Media.Color? oldColor = e.OldValue;
+            System.Windows.Media.Color? newColor = e.NewValue;
 
             // Only a real change marks the file dirty: a change between null and a colour, or
             // between two different colours. Setting the same value again does not.
-            if (color1.HasValue != color2.HasValue || (color1.HasValue && (color1.GetValueOrDefault() != color2.GetValueOrDefault())))
+            if (oldColor.HasValue != newColor.HasValue || (oldColor.HasValue && (oldColor.GetValueOrDefault() != newColor.GetValueOrDefault())))
             {
                 CurrentSaveManager.FileEntries["UNICOLOR"].NeedsSaving = true;
             }
@@ -350,10 +350,10 @@ namespace Kit_Studio_2021
 
         private void cpRefColor1_SelectedColorChanged(System.Object sender, System.Windows.RoutedPropertyChangedEventArgs<System.Windows.Media.Color?> e)
         {
-            System.Windows.Media.Color? color1 = e.OldValue;
-            System.Windows.Media.Color? color2 = e.NewValue;
+            System.Windows.Media.Color? oldColor = e.OldValue;
+            System.Windows.Media.Color? newColor = e.NewValue;
 
-            if (color1.HasValue != color2.HasValue || (color1.HasValue && (color1.GetValueOrDefault() != color2.GetValueOrDefault())))
+            if (oldColor.HasValue != newColor.HasValue || (oldColor.HasValue && (oldColor.GetValueOrDefault() != newColor.GetValueOrDefault())))
             {
                 CurrentSaveManager.FileEntries["REFCOLOR"].NeedsSaving = true;
             }
@@ -361,10 +361,10 @@ namespace Kit_Studio_2021
 
         private void cpTeamColor1_SelectedColorChanged(System.Object sender, System.Windows.RoutedPropertyChangedEventArgs<System.Windows.Media.Color?> e)
         {
-            System.Windows.Media.Color? color1 = e.OldValue;
-            System.Windows.Media.Color? color2 = e.NewValue;
+            System.Windows.Media.Color? oldColor = e.OldValue;
+            System.Windows.Media.Color? newColor = e.NewValue;
 
-            if (color1.HasValue != color2.HasValue || (color1.HasValue && (color1.GetValueOrDefault() != color2.GetValueOrDefault())))
+            if (oldColor.HasValue != newColor.HasValue || (oldColor.HasValue && (oldColor.GetValueOrDefault() != newColor.GetValueOrDefault())))
             {
                 CurrentSaveManager.FileEntries["TEAMCOLOR"].NeedsSaving = true;
             }
@@ -372,10 +372,10 @@ namespace Kit_Studio_2021
 
         private void cpColor2_SelectedColorChanged(System.Object sender, System.Windows.RoutedPropertyChangedEventArgs<System.Windows.Media.Color?> e)
         {
-            System.Windows.Media.Color? color1 = e.OldValue;
-            System.Windows.Media.Color? color2 = e.NewValue;
+            System.Windows.Media.Color? oldColor = e.OldValue;
+            System.Windows.Media.Color? newColor = e.NewValue;
 
-            if (color1.HasValue != color2.HasValue || (color1.HasValue && (color1.GetValueOrDefault() != color2.GetValueOrDefault())))
+            if (oldColor.HasValue != newColor.HasValue || (oldColor.HasValue && (oldColor.GetValueOrDefault() != newColor.GetValueOrDefault())))
             {
                 CurrentSaveManager.FileEntries["UNICOLOR"].NeedsSaving = true;
             }
@@ -383,10 +383,10 @@ namespace Kit_Studio_2021
 
         private void cpRefColor2_SelectedColorChanged(System.Object sender, System.Windows.RoutedPropertyChangedEventArgs<System.Windows.Media.Color?> e)
         {
-            System.Windows.Media.Color? color1 = e.OldValue;
-            System.Windows.Media.Color? color2 = e.NewValue;
+            System.Windows.Media.Color? oldColor = e.OldValue;
+            System.Windows.Media.Color? newColor = e.NewValue;
 
-            if (color1.HasValue != color2.HasValue || (color1.HasValue && (color1.GetValueOrDefault() != color2.GetValueOrDefault())))
+            if (oldColor.HasValue != newColor.HasValue || (oldColor.HasValue && (oldColor.GetValueOrDefault() != newColor.GetValueOrDefault())))
             {
                 CurrentSaveManager.FileEntries["REFCOLOR"].NeedsSaving = true;
             }
@@ -394,10 +394,10 @@ namespace Kit_Studio_2021
 
         private void cpTeamColor2_SelectedColorChanged(System.Object sender, System.Windows.RoutedPropertyChangedEventArgs<System.Windows.Media.Color?> e)
         {
-            System.Windows.Media.Color? color1 = e.OldValue;
-            System.Windows.Media.Color? color2 = e.NewValue;
+            System.Windows.Media.Color? oldColor = e.OldValue;
+            System.Windows.Media.Color? newColor = e.NewValue;
 
-            if (color1.HasValue != color2.HasValue || (color1.HasValue && (color1.GetValueOrDefault() != color2.GetValueOrDefault())))
+            if (oldColor.HasValue != newColor.HasValue || (oldColor.HasValue && (oldColor.GetValueOrDefault() != newColor.GetValueOrDefault())))
             {
                 CurrentSaveManager.FileEntries["TEAMCOLOR"].NeedsSaving = true;
             }
@@ -405,10 +405,10 @@ namespace Kit_Studio_2021
 
         private void cpTeamColor3_SelectedColorChanged(System.Object sender, System.Windows.RoutedPropertyChangedEventArgs<System.Windows.Media.Color?> e)
         {
-            System.Windows.Media.Color? color1 = e.OldValue;
-            System.Windows.Media.Color? color2 = e.NewValue;
+            System.Windows.Media.Color? oldColor = e.OldValue;
+            System.Windows.Media.Color? newColor = e.NewValue;
 
-            if (color1.HasValue != color2.HasValue || (color1.HasValue && (color1.GetValueOrDefault() != color2.GetValueOrDefault())))
+            if (oldColor.HasValue != newColor.HasValue || (oldColor.HasValue && (oldColor.GetValueOrDefault() != newColor.GetValueOrDefault())))
             {
                 CurrentSaveManager.FileEntries["TEAMCOLOR"].NeedsSaving = true;
             }
@@ -417,10 +417,10 @@ namespace Kit_Studio_2021
 
         private void cpTeamColor4_SelectedColorChanged(System.Object sender, System.Windows.RoutedPropertyChangedEventArgs<System.Windows.Media.Color?> e)
         {
-            System.Windows.Media.Color? color1 = e.OldValue;
-            System.Windows.Media.Color? color2 = e.NewValue;
+            System.Windows.Media.Color? oldColor = e.OldValue;
+            System.Windows.Media.Color? newColor = e.NewValue;
 
-            if (color1.HasValue != color2.HasValue || (color1.HasValue && (color1.GetValueOrDefault() != color2.GetValueOrDefault())))
+            if (oldColor.HasValue != newColor.HasValue || (oldColor.HasValue && (oldColor.GetValueOrDefault() != newColor.GetValueOrDefault())))
             {
                 CurrentSaveManager.FileEntries["TEAMCOLOR"].NeedsSaving = true;
             }
@@ -428,7 +428,7 @@ namespace Kit_Studio_2021
 
         private void btnLicenseTeams_Click(System.Object sender, System.Windows.RoutedEventArgs e)
         {
-            var numTeamsO = 0;
+            var numTeamsLicensed = 0;
             lblStatus.Content = "";
 
             foreach (System.Collections.Generic.KeyValuePair<int, UniColorEntry> entry in this.lvUnlicensedTeams.SelectedItems)
@@ -482,7 +482,7 @@ namespace Kit_Studio_2021
                     // the edited kits carry over.
                     uniColorEntry.KitEntries = StaticStructures.UnicolorEntries[oldTeamId].KitEntries;
 
-                    numTeamsO++;
+                    numTeamsLicensed++;
                     // The old key is removed before the new one is added. Both keys are known to
                     // differ here, because the new key was missing and the old one is present.
                     StaticStructures.UnicolorEntries.Remove(oldTeamId);
@@ -524,7 +524,7 @@ namespace Kit_Studio_2021
                     }
                     else
                     {
-                        lblStatus.Content = String.Format("{0} unlicensed entries converted to licensed entries.", numTeamsO);
+                        lblStatus.Content = String.Format("{0} unlicensed entries converted to licensed entries.", numTeamsLicensed);
                     }
                 }
                 else
@@ -549,11 +549,11 @@ namespace Kit_Studio_2021
 
         private void btnDeleteUniColorEntry_Click(System.Object sender, System.Windows.RoutedEventArgs e)
         {
-            var numTeamsO = lvUnlicensedTeams.SelectedItems.Count;
-            if (numTeamsO > 0)
+            var numTeamsSelected = lvUnlicensedTeams.SelectedItems.Count;
+            if (numTeamsSelected > 0)
             {
                 // A single entry is deleted without confirmation. Only multi-deletes ask first.
-                if (numTeamsO == 1)
+                if (numTeamsSelected == 1)
                 {
                     System.Collections.Generic.KeyValuePair<int, UniColorEntry> entry = (System.Collections.Generic.KeyValuePair<int, UniColorEntry>)this.lvUnlicensedTeams.SelectedItem;
                     int id = entry.Value.TeamId;
@@ -568,7 +568,7 @@ namespace Kit_Studio_2021
                 }
                 else
                 {
-                    var result = System.Windows.MessageBox.Show(String.Format("You are about to delete {0} items. Do you wish to proceed?", numTeamsO),
+                    var result = System.Windows.MessageBox.Show(String.Format("You are about to delete {0} items. Do you wish to proceed?", numTeamsSelected),
                         "WARNING", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Exclamation);
                     if (result == System.Windows.MessageBoxResult.Yes)
                     {
@@ -584,7 +584,7 @@ namespace Kit_Studio_2021
 
                         // The count is the number selected, not the number actually found and
                         // removed.
-                        lblStatus.Content = String.Format("Deleted {0} unlicensed entries.", numTeamsO);
+                        lblStatus.Content = String.Format("Deleted {0} unlicensed entries.", numTeamsSelected);
                     }
                 }
 
