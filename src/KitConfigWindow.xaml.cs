@@ -239,7 +239,7 @@ namespace Kit_Studio_2021
         {
             // Only keys below 0x40000 are kept. The same filter appears in ParseIniFiles and
             // GetUnicolorEnabledNames, so all three see the same set of entries.
-            SortedDictionary<int, UniColorEntry> uniColorEntries = new SortedDictionary<int, UniColorEntry>(StaticStructures.UnicolorEntries.Where(item => item.Key < (Int32)0x40000).ToDictionary(item => item.Key, item => item.Value));
+            SortedDictionary<int, UniColorEntry> uniColorEntries = new SortedDictionary<int, UniColorEntry>(StaticStructures.UnicolorEntries.Where(item => item.Key < 0x40000).ToDictionary(item => item.Key, item => item.Value));
 
             ExportKitConfigToTxt(this.BinFilePath, false, uniColorEntries, exportFtex, toDir);
         }
@@ -273,12 +273,7 @@ namespace Kit_Studio_2021
 
         public static void ImportAllKitConfigsFromTxt(ProgressBar pb)
         {
-            // aRootDir is computed but not used, and the map file is read from the gdb root
-            // instead.
-            String aRootDir = Path.Combine(Properties.Settings.Default.globalRoot, PathRoots.kit_configs_root);
-            IList<KeyValuePair<Int32, String>> teamFolders = new List<KeyValuePair<Int32, String>>();
-
-            teamFolders = ReadMapFile();
+            IList<KeyValuePair<Int32, String>> teamFolders = ReadMapFile();
 
             ParseIniFiles(pb, teamFolders);
             pb.IsIndeterminate = false;
@@ -327,23 +322,20 @@ namespace Kit_Studio_2021
         /// </summary>
         private static void ParseIniFiles(ProgressBar pb, IList<KeyValuePair<Int32, String>> mapEntries)
         {
-            SortedDictionary<int, UniColorEntry> uniColorEntries;
-            uniColorEntries = new SortedDictionary<int, UniColorEntry>(StaticStructures.UnicolorEntries.Where(item => item.Key < (Int32)0x40000).ToDictionary(item => item.Key, item => item.Value));
+            SortedDictionary<int, UniColorEntry> uniColorEntries = new SortedDictionary<int, UniColorEntry>(StaticStructures.UnicolorEntries.Where(item => item.Key < 0x40000).ToDictionary(item => item.Key, item => item.Value));
 
             Int32 progress = 0;
             foreach (KeyValuePair<Int32, String> teamFolder in mapEntries)
             {
-                KitConfigWindow kitConfigWindow;
                 // Save leaves this unshown window open, so it serves every kit of the map entry.
                 // The Close at the end still runs Window_Closing, with no confirmation prompt.
-                kitConfigWindow = new KitConfigWindow("", "", 0, "");
+                KitConfigWindow kitConfigWindow = new KitConfigWindow("", "", 0, "");
 
                 String aTeamKitsFile = Path.GetFullPath(Path.Combine(Properties.Settings.Default.gdbRoot, teamFolder.Value, "order.ini"));
                 if (File.Exists(aTeamKitsFile))
                 {
                     try
                     {
-                        IList<String> aTeamKitPkFolders = new List<String>();
                         int teamId = teamFolder.Key;
                         foreach (String pkFolder in ReadIniFile(teamId, aTeamKitsFile))
                         {
@@ -390,7 +382,6 @@ namespace Kit_Studio_2021
                 {
                     try
                     {
-                        IList<String> aTeamKitPkFolders = new List<String>();
                         int teamId = teamFolder.Key;
                         foreach (String pkFolder in ReadIniFile(teamId, aTeamGKKitsFile))
                         {
@@ -534,14 +525,12 @@ namespace Kit_Studio_2021
         private static IList<String> GetUnicolorEnabledNames(int teamId)
         {
             var result = new List<String>();
-            SortedDictionary<int, UniColorEntry> uniColorEntries;
-            uniColorEntries = new SortedDictionary<int, UniColorEntry>(StaticStructures.UnicolorEntries.Where(item => item.Key < (Int32)0x40000).ToDictionary(item => item.Key, item => item.Value));
+            SortedDictionary<int, UniColorEntry> uniColorEntries = new SortedDictionary<int, UniColorEntry>(StaticStructures.UnicolorEntries.Where(item => item.Key < 0x40000).ToDictionary(item => item.Key, item => item.Value));
 
             // An unknown team yields an empty list, so no folders from its ini file are imported.
             if (uniColorEntries.ContainsKey(teamId))
             {
                 var uceTeam = uniColorEntries[teamId];
-                Int32 num = uceTeam.KitCount;
                 foreach (var kitEntry in uceTeam.KitEntries)
                 {
                     // Kit types 0 to 8 are named p1 to p9, and 16 and 17 are named g1 and g2.

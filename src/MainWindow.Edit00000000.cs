@@ -370,8 +370,7 @@ namespace Kit_Studio_2021
                     for (int j = 0; j < numRefs; j++)
                     {
                         KitRef kr = TeamEntries[id].KitRefEntries[j];
-                        byte[] refBytes = new byte[idSize];
-                        refBytes = BitConverter.GetBytes(kr.KitRefID);
+                        byte[] refBytes = BitConverter.GetBytes(kr.KitRefID);
                         Buffer.BlockCopy(refBytes, 0, decrypted_body_buff, startIndex + i * entrySize + startRefs + j * idSize, refBytes.Length);
                     }
                 }

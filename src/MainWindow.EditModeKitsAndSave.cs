@@ -78,7 +78,7 @@ namespace Kit_Studio_2021
                     }
 
                     StaticStructures.Competitions_Full[compId].SleeveBadgeValueFromEdit = badgeSettingSleeveSlice1;
-                    StaticStructures.Competitions_Full[compId].SleeveBadgeValueFromEdit_Edited = badgeSettingSleeveSliceEdited == 1 ? true : false;
+                    StaticStructures.Competitions_Full[compId].SleeveBadgeValueFromEdit_Edited = badgeSettingSleeveSliceEdited == 1;
                     StaticStructures.Competitions_Full[compId].CompExistsInEDIT = true;
                 }
                 // League entries take their name from Competitions, so this lookup only works for
@@ -173,7 +173,7 @@ namespace Kit_Studio_2021
         {
             // 4294950912 is 0xFFFFC000, the id of a blank slot, so blank slots are never marked
             // for deletion.
-            var nullKitRefIdToToggle = (uint)4294950912;
+            uint nullKitRefIdToToggle = 4294950912;
             // This replaces any earlier selection instead of adding to it.
             EditModeKitsToDelete.Clear();
 
@@ -214,10 +214,10 @@ namespace Kit_Studio_2021
             foreach (var kit in AllEditModeKits)
             {
                 // Single Team Kit (Home, Away, 3rd ...)
-                if (((long)kit.KitRefID >= teamId * 16384 && (long)kit.KitRefID <= teamId * 16384 + 8) ||
-                    ((long)kit.KitRefID >= teamId * 16384 + 128 && (long)kit.KitRefID <= teamId * 16384 + 128 + 1) ||
-                    ((long)kit.KitRefID >= teamId * 16384 + 512 && (long)kit.KitRefID <= teamId * 16384 + 512 + 8) ||
-                    ((long)kit.KitRefID == teamId * 16384 + 512 + 128))
+                if ((kit.KitRefID >= teamId * 16384 && kit.KitRefID <= teamId * 16384 + 8) ||
+                    (kit.KitRefID >= teamId * 16384 + 128 && kit.KitRefID <= teamId * 16384 + 128 + 1) ||
+                    (kit.KitRefID >= teamId * 16384 + 512 && kit.KitRefID <= teamId * 16384 + 512 + 8) ||
+                    (kit.KitRefID == teamId * 16384 + 512 + 128))
                 {
                     // Kits already marked for deletion are not counted again, so the prompt shows
                     // only new ones.
@@ -324,7 +324,6 @@ namespace Kit_Studio_2021
 
         private byte[] ReadCompressedFile(string fName)
         {
-            byte[] decompressed_buff = null;
             // FileMode.Open throws if the file does not exist.
             using (FileStream fs = new FileStream(fName, FileMode.Open))
             {
@@ -355,7 +354,7 @@ namespace Kit_Studio_2021
                 }
                 else
                 {
-                    return decompressed_buff;
+                    return null;
                 }
             }
         }
@@ -658,7 +657,7 @@ namespace Kit_Studio_2021
                 int teamId = BitConverter.ToInt32(teamData.Slice(8, 4), 0);
 
                 byte licenseByte = teamData.Slice(84, 1)[0];
-                byte licenceFlag = (byte)0x08;
+                byte licenceFlag = 0x08;
 
                 // A team in both lists is only licensed, because licensing is checked first.
                 if (TeamsToLicense.Contains(teamId))

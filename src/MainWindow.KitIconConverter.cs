@@ -26,10 +26,10 @@ namespace Kit_Studio_2021
             // A missing or non-byte icon type falls back to resource 0.png; non-Color colours fall
             // back to opaque white.
             byte iconType = values[0] is byte ? System.Convert.ToByte(values[0]) : (byte)0x00;
-            Color? color1 = values[1] is Color? ? (Color)values[1] : new Color() { R = 0xFF, G = 0xFF, B = 0xFF, A = 0xFF };
-            Color? color2 = values[2] is Color? ? (Color)values[2] : new Color() { R = 0xFF, G = 0xFF, B = 0xFF, A = 0xFF };
+            Color color1 = values[1] is Color ? (Color)values[1] : new Color() { R = 0xFF, G = 0xFF, B = 0xFF, A = 0xFF };
+            Color color2 = values[2] is Color ? (Color)values[2] : new Color() { R = 0xFF, G = 0xFF, B = 0xFF, A = 0xFF };
 
-            return ProcessColors(iconType, (Color)color1, (Color)color2);
+            return ProcessColors(iconType, color1, color2);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)

@@ -15,8 +15,7 @@ namespace Kit_Studio_2021
     {
         private void Open()
         {
-            MessageBoxResult mbr = MessageBoxResult.None;
-            mbr = MessageBoxResult.Yes;
+            MessageBoxResult mbr = MessageBoxResult.Yes;
 
             // The discard prompt is shown only when a file was already loaded and some entry is
             // flagged NeedsSaving. Otherwise the reload goes ahead silently.

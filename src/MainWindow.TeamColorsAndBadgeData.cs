@@ -354,7 +354,7 @@ A: Inspect thoroughly the csvimporterrors_log.txt file that will be created alon
                     StaticStructures.Competitions_Full[compID].SleeveBadgeValueFromEdit = (byte)kvPair.Key;
                     // A position key of 0 counts as not edited and any other key counts as edited.
                     // For example, key 2 stores 2 and sets the flag true.
-                    StaticStructures.Competitions_Full[compID].SleeveBadgeValueFromEdit_Edited = (kvPair.Key == 0 ? 0 : 1) == 1;
+                    StaticStructures.Competitions_Full[compID].SleeveBadgeValueFromEdit_Edited = kvPair.Key != 0;
 
                     CurrentSaveManager.FileEntries["EDIT"].NeedsSaving = true;
                 }

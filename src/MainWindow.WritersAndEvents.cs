@@ -187,18 +187,17 @@ namespace Kit_Studio_2021
             // The first selection comes from the binding when the row is shown, not from the user.
             if (e.AddedItems.Count > 0 && e.RemovedItems.Count > 0)
             {
-                KitTypeComboBoxPairs selItem = new KitTypeComboBoxPairs();
-                selItem = (sender as System.Windows.Controls.ComboBox).SelectedItem as KitTypeComboBoxPairs;
+                KitTypeComboBoxPairs selItem = (sender as System.Windows.Controls.ComboBox).SelectedItem as KitTypeComboBoxPairs;
                 // 0xff marks a slot as unused. It resets both colours to opaque white, the icon to
                 // 0 and the order to "99".
                 if (selItem._Key == 0xff)
                 {
                     KitEntry obj = ((KitEntry)(sender as System.Windows.Controls.ComboBox).DataContext);
                     System.Windows.Media.Color white = new System.Windows.Media.Color();
-                    white.A = (byte)0xff;
-                    white.R = (byte)0xff;
-                    white.G = (byte)0xff;
-                    white.B = (byte)0xff;
+                    white.A = 0xff;
+                    white.R = 0xff;
+                    white.G = 0xff;
+                    white.B = 0xff;
                     obj.Color1 = white;
                     obj.Color2 = white;
                     obj.IconType = 0;
@@ -211,7 +210,7 @@ namespace Kit_Studio_2021
                 if (selItem._Key >= 0 && selItem._Key <= 16)
                 {
                     var uni_id = ((System.Collections.Generic.KeyValuePair<int, UniColorEntry>)this.lvLicensedTeams.SelectedValue).Value.RealId;
-                    var kitType = (byte)selItem._Key;
+                    var kitType = selItem._Key;
                     var team_id = ((System.Collections.Generic.KeyValuePair<int, UniColorEntry>)this.lvLicensedTeams.SelectedValue).Value.TeamId;
 
                     string kitName = StaticStructures.kitTypeNamePairs[kitType][0];
@@ -298,16 +297,15 @@ namespace Kit_Studio_2021
         {
             if (e.AddedItems.Count > 0)
             {
-                var selItem = new KitTypeComboBoxPairs();
-                selItem = (sender as System.Windows.Controls.ComboBox).SelectedItem as KitTypeComboBoxPairs;
+                var selItem = (sender as System.Windows.Controls.ComboBox).SelectedItem as KitTypeComboBoxPairs;
                 if (selItem._Key == 0xff)
                 {
                     RefKitEntry obj = ((RefKitEntry)(sender as System.Windows.Controls.ComboBox).DataContext);
                     System.Windows.Media.Color white = new System.Windows.Media.Color();
-                    white.A = (byte)0xff;
-                    white.R = (byte)0xff;
-                    white.G = (byte)0xff;
-                    white.B = (byte)0xff;
+                    white.A = 0xff;
+                    white.R = 0xff;
+                    white.G = 0xff;
+                    white.B = 0xff;
                     obj.Color1 = white;
                     obj.Color2 = white;
                     obj.IconType = 0;
@@ -654,9 +652,8 @@ namespace Kit_Studio_2021
 
         private void Window_Closing(System.Object sender, System.ComponentModel.CancelEventArgs e)
         {
-            System.Windows.MessageBoxResult result = System.Windows.MessageBoxResult.None;
             // The default is Yes, so the window closes without asking when no file needs saving.
-            result = System.Windows.MessageBoxResult.Yes;
+            System.Windows.MessageBoxResult result = System.Windows.MessageBoxResult.Yes;
             // Any single dirty file triggers the prompt.
             if (CurrentSaveManager.FileEntries.Any(x => x.Value.NeedsSaving))
             {

@@ -273,10 +273,6 @@ namespace Kit_Studio_2021
         public byte _Key { get; set; }
         public string _Value { get; set; }
 
-        public KitTypeComboBoxPairs()
-        {
-        }
-
         public KitTypeComboBoxPairs(byte key, string value)
         {
             _Key = key;
