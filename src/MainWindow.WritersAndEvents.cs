@@ -245,7 +245,7 @@ namespace Kit_Studio_2021
                             // Team IDs above 0x10000 get prefix "a", all others get "u". The uni
                             // ID is then padded to 4 digits. For example, uni_id 12 with kitType 2
                             // gives "u0012p3", and with kitType 16 gives "u0012g1".
-                            if (team_id > 0x10000) prefix += "a";
+                            if (team_id > maskACL) prefix += "a";
                             else prefix += "u";
                             prefix += uni_id.ToString().PadLeft(4, '0');
 
