@@ -6,7 +6,7 @@ namespace Kit_Studio_2021
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class MainWindow : System.Windows.Window
     {
         // Writers...
         void WriteTeamColorBin(string saveName, System.Collections.Generic.SortedDictionary<int, TeamColorEntry> teamcolorEntries)
